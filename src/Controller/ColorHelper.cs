@@ -1,0 +1,129 @@
+using System;
+using System.Linq;
+using System.Windows.Media;
+using System.Windows;
+
+namespace VStart.Controller
+{
+    public static class ColorHelper
+    {
+        /// <summary>
+        /// sat and bri are expected in 0..1 and hue in degrees 0..360. Convert.ToByte throws
+        /// OverflowException when a rounded channel falls outside 0..255.
+        /// </summary>
+        public static Color HSB2RGB(double hue, double sat, double bri)
+        {
+            byte red = 0, green = 0, blue = 0;
+
+            double h = 0;
+            double s = 0;
+            double v = 0;
+            // Zero saturation gives a grey whose three channels all equal bri.
+            if (sat == 0)
+            {
+                double d = bri;
+                v = d;
+                s = d;
+                h = d;
+            }
+            else
+            {
+                // Here h, s and v hold red, green and blue. Example: hue 120, sat 1, bri 1 gives i
+                // 2, l 0, o 0 and q 0, so the colour is (0, 255, 0).
+                double h6 = hue % 360 / 60;
+
+                int i = (int)Math.Floor(h6);
+                double l = h6 - i;
+                double o = bri * (1 - sat);
+                double p = bri * (1 - sat * l);
+                double q = bri * (1 - sat * (1 - l));
+                switch (i)
+                {
+                    case 0:
+                        h = bri;
+                        s = q;
+                        v = o;
+                        break;
+                    case 1:
+                        h = p;
+                        s = bri;
+                        v = o;
+                        break;
+                    case 2:
+                        h = o;
+                        s = bri;
+                        v = q;
+                        break;
+                    case 3:
+                        h = o;
+                        s = p;
+                        v = bri;
+                        break;
+                    case 4:
+                        h = q;
+                        s = o;
+                        v = bri;
+                        break;
+                    case 5:
+                        h = bri;
+                        s = o;
+                        v = p;
+                        break;
+                    default:
+                        break;
+                }
+            }
+
+            red = Convert.ToByte(h * 255);
+            green = Convert.ToByte(s * 255);
+            blue = Convert.ToByte(v * 255);
+
+
+            return Color.FromRgb(red, green, blue);
+        }
+        /// <summary>
+        /// Channels are in 0..255. Hue comes out in degrees, and sat and bri come out in 0..1.
+        /// </summary>
+        public static void RGB2HSB(int r, int g, int b, out double hue, out double sat, out double bri)
+        {
+            int min = Math.Min(r, Math.Min(g, b));
+            int max = Math.Max(r, Math.Max(g, b));
+            // bri is the mean of the largest and smallest channel, so (255, 0, 0) gives 0.5.
+            bri = (max + min) / 510f;
+            if (max == min)
+                sat = 0;
+            else {
+                int d2 = max + min;
+                // Above the midpoint the range is divided by the distance to 510, which keeps sat
+                // within 0..1.
+                if (d2 > 255)
+                    d2 = 510 - d2;
+                sat = (float)(max - min) / (float)d2;
+            }
+            if (max == min)
+            {
+                hue = 0;
+                return;
+            }
+
+            float d = max - min;
+            float _r = (max - r) / d;
+            float _g = (max - g) / d;
+            float _b = (max - b) / d;
+
+
+            // When channels tie for the maximum, later checks win, so blue beats green and green
+            // beats red. Pure red gives 60 * (6 + 1 - 1) = 360, which the check below leaves as it
+            // is.
+            hue = 0;
+            if (r == max)
+                hue = 60 * (6 + _b - _g);
+            if (g == max)
+                hue = 60 * (2 + _r - _b);
+            if (b == max)
+                hue = 60 * (4 + _g - _r);
+            if (hue > 360)
+                hue = hue - 360;
+        }
+    }
+}
