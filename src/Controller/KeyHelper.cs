@@ -45,6 +45,21 @@ namespace VStart.Controller
             return true;
         }
 
+        public enum VirtualKeyStates : int
+        {
+            VK_LBUTTON = 0x01,
+            VK_SHIFT = 0x10,
+            VK_CONTROL = 0x11,
+            VK_MENU = 0x12
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool KeyState(VirtualKeyStates Key)
+        {
+            // GetAsyncKeyState reads the key as it is now, so a loop on the UI thread sees it change.
+            return (GetAsyncKeyState((int)Key) & 0x8000) != 0;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void LoadVKey()
         {

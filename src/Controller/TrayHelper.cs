@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Drawing;
 using VStart.Common;
-using VStart.Skin;
 using VStart.Model;
 
 namespace VStart.Controller

@@ -1,6 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Effects;
 
 namespace VStart.UControl
 {
@@ -60,9 +62,30 @@ namespace VStart.UControl
                 this.RemoveHandler(DragMoveRoutedEvent, value);
             }
         }
+        private Grid gMain, gBack, gBottom;
+        private XImage btClose;
+        private TextBlock tbTitle;
+        private RectangleGeometry rgClip;
+        private BlurBitmapEffect beBack;
+
         public XForm()
         {
-            this.InitializeComponent();
+            // The form's look is a template, so the content nested in <uc:XForm> keeps its own
+            // names and shows between the background and the title bar.
+            this.Template = (ControlTemplate)Application.LoadComponent(new System.Uri("/VStart6;component/UControl/XForm.xaml", System.UriKind.Relative));
+            this.ApplyTemplate();
+            gMain = (Grid)Template.FindName("gMain", this);
+            gBack = (Grid)Template.FindName("gBack", this);
+            gBottom = (Grid)Template.FindName("gBottom", this);
+            btClose = (XImage)Template.FindName("btClose", this);
+            tbTitle = (TextBlock)Template.FindName("tbTitle", this);
+            // The clip and the blur change later, and a template would freeze them.
+            ((Border)Template.FindName("bLayoutRoot", this)).Clip = rgClip = new RectangleGeometry();
+            gBack.BitmapEffect = beBack = new BlurBitmapEffect { Radius = 0 };
+            btClose.Click += btClose_Click;
+            SizeChanged += SizeChanged_1;
+            MouseDown += XForm_MouseDown;
+            Loaded += XForm_Loaded;
         }
 
         private void btClose_Click(object sender, RoutedEventArgs e)

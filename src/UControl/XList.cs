@@ -527,7 +527,7 @@ namespace VStart.UControl
 
         private BitmapSource GetLockIamge() {
             var W9 = (double)IconSize / 4;
-            var folder = My.Image("folder" + (Config.IconSize * 16 + 32).ToString());
+            BitmapSource folder = My.Image("folder" + (Config.IconSize * 16 + 32).ToString());
             var lck = My.Image("lock");
             folder.Freeze();
             lck.Freeze();
@@ -544,7 +544,7 @@ namespace VStart.UControl
         {
             var W1 = (double)IconSize / 2;
             var W2 = W1 - 6;
-            var folder = My.Image("folder" + (Config.IconSize * 16 + 32).ToString());
+            BitmapSource folder = My.Image("folder" + (Config.IconSize * 16 + 32).ToString());
             folder.Freeze();
             if (Icons.Count > 0)
             {
