@@ -211,6 +211,11 @@ namespace VStart
             // The mutex must stay in a field for the whole process lifetime so the single-instance
             // name stays held.
             Mutex = new System.Threading.Mutex(true, "VStart6", out ret);
+            if (!ret && e.Args.Length > 0 && e.Args[0].Equals("restart"))
+            {
+                //重启：等待原有实例退出
+                try { ret = Mutex.WaitOne(10000); } catch (AbandonedMutexException) { ret = true; }
+            }
             if (!ret && !VStart.Common.My.DebugMode)
             {
                 //已经运行，通知原有实例
@@ -241,7 +246,7 @@ namespace VStart
 
                 return;
             }
-            ResourceDictionary dict = System.Windows.Application.LoadComponent(new System.Uri("_Language\\" + VStart.Common.My.Lang + ".xaml", UriKind.Relative)) as ResourceDictionary;
+            ResourceDictionary dict = System.Windows.Application.LoadComponent(new System.Uri("_Language/" + VStart.Common.My.Lang + ".xaml", UriKind.Relative)) as ResourceDictionary;
             if (dict != null)
             {
                 // Replaces the first merged dictionary; this relies on the default language
