@@ -407,6 +407,7 @@ namespace VStart.UControl{//页签控件
         /// <param name="Index">移除元素的索引</param>
         public void RemoveTab(int Index){
             this.Tabs.RemoveAt(Index);
+            if(Index<this.curindex) this.curindex--;
             Layout();
             // curindex is reset to -1 first so that setting SelectedIndex to 0 always counts as a
             // change. That change rebuilds the tabs and raises TabClick, even when 0 was already

@@ -10,7 +10,7 @@ namespace VStart.UControl
     /// parent, so a parent reads true only when all children are true, false only when all are
     /// false, and null otherwise.
     /// </summary>
-    public class XTreeNode : INotifyPropertyChanged
+    public class XTreeNode : INotifyPropertyChanged, IComparable<XTreeNode>
     {
         private bool _IsExpanded = false;
         public bool IsExpanded
@@ -157,8 +157,7 @@ namespace VStart.UControl
         }
 
         /// <summary>
-        /// Sort needs the nodes to be comparable. The catch swallows the failure and leaves the
-        /// order as far as it got.
+        /// Sorts the children by SortedKey, all the way down.
         /// </summary>
         public void SortedChild()
         {
@@ -206,6 +205,11 @@ namespace VStart.UControl
                     this.Children.Add(child.Children[0]);
                 }
             }
+        }
+
+        public int CompareTo(XTreeNode other)
+        {
+            return String.Compare(this.SortedKey, other.SortedKey);
         }
 
         public XTreeNode FindChild(String Name)

@@ -25,6 +25,7 @@ namespace VStart.View {
         }
         //button ok
         private void btOK_Click(object a, RoutedEventArgs b) {
+            Close();
         }
         private void lbHome_MouseDown(object a, MouseButtonEventArgs b) {
             // Only the left button opens the home page; the window closes after it is opened.

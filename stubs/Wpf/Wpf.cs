@@ -7,3 +7,7 @@ namespace System.Windows
     public class FrameworkElement { }
     public class ResourceDictionary { }
 }
+namespace System.Windows.Media.Imaging
+{
+    public class BitmapImage { }
+}
