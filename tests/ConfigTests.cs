@@ -54,7 +54,8 @@ namespace VStart.Tests
                     { "VS:\\", My.AppDirPath.Substring(0, 3) },
                     { "VD\\", My.DocDir() },
                 };
-                typeof(RelativeHelper).GetField("dic", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, table);
+                FieldInfo dic = typeof(RelativeHelper).GetField("dic", BindingFlags.NonPublic | BindingFlags.Static);
+                dic.SetValue(null, table);
 
                 Assert.Equal(Path.Combine(My.AppDirPath, "tool.exe"), RelativeHelper.RealPath("/APP/\\tool.exe"));
                 Assert.Equal(Path.Combine(My.AppDirPath, "tool.exe"), RelativeHelper.RealPath("/app/\\\\tool.exe"));
@@ -63,6 +64,7 @@ namespace VStart.Tests
                 Assert.Equal("C:\\a.txt", RelativeHelper.RealPath("C:\\a.txt"));
                 Assert.Equal("ab", RelativeHelper.RealPath("ab"));
                 Assert.Equal("plain\\x", RelativeHelper.RealPath("plain\\x"));
+                dic.SetValue(null, null);
             }
         }
     }

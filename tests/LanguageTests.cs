@@ -16,7 +16,7 @@ namespace VStart.Tests
                 .Select(e => (string)e.Attribute(XName.Get("Key", "http://schemas.microsoft.com/winfx/2006/xaml"))).ToArray();
 
         [Fact]
-        public void BothLanguagesHoldEveryKeyTheCodeReads()
+        public void BothLanguagesHoldTheSameKeysAndEveryKeyNamedInMyRes()
         {
             string[] english = Keys("en-us"), chinese = Keys("zh-cn");
             Assert.Equal(english.OrderBy(k => k), chinese.OrderBy(k => k));

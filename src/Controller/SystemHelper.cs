@@ -22,18 +22,20 @@ namespace VStart.Controller
         /// </summary>
         public static WindowsTrayHelper WindowsTray = new WindowsTrayHelper();
 
-        public const int SW_HIDE = 0;
-        public const int SW_SHOW = 5;
-        public const int SW_RESTORE = 9;
-        public const int WM_CLOSE = 0x0010;
-        public const int WM_SYSCOMMAND = 0x0112;
-        public const int SC_SCREENSAVE = 0xF140;
-        public const int SC_MONITORPOWER = 0xF170;
-        public const int GW_HWNDNEXT = 2;
-        public const int GWL_EXSTYLE = -20;
-        public const int WS_EX_TOPMOST = 0x0008;
-        public const int SWP_NOSIZE = 0x0001;
-        public const int SWP_NOMOVE = 0x0002;
+        private const int SW_HIDE = 0;
+        private const int SW_SHOW = 5;
+        private const int SW_RESTORE = 9;
+        private const int WM_CLOSE = 0x0010;
+        private const int WM_SYSCOMMAND = 0x0112;
+        private const int SC_SCREENSAVE = 0xF140;
+        private const int SC_MONITORPOWER = 0xF170;
+        private const int GW_HWNDNEXT = 2;
+        private const int GWL_EXSTYLE = -20;
+        private const int WS_EX_TOPMOST = 0x0008;
+        private const int WS_EX_TOOLWINDOW = 0x0080;
+        private const int DWMWA_CLOAKED = 14;
+        private const int SWP_NOSIZE = 0x0001;
+        private const int SWP_NOMOVE = 0x0002;
 
         #region Win32
 
@@ -94,11 +96,8 @@ namespace VStart.Controller
         [DllImport("user32.dll")]
         private static extern IntPtr GetDesktopWindow();
 
-        [DllImport("user32.dll")]
-        private static extern int GetWindowLong(IntPtr hwnd, int index);
-
-        [DllImport("user32.dll")]
-        private static extern bool SetWindowPos(IntPtr hwnd, IntPtr insertAfter, int x, int y, int cx, int cy, int flags);
+        [DllImport("dwmapi.dll")]
+        private static extern int DwmGetWindowAttribute(IntPtr hwnd, int attribute, out int value, int size);
 
         private delegate bool EnumWindowsProc(IntPtr hwnd, IntPtr lParam);
 
@@ -598,6 +597,7 @@ namespace VStart.Controller
 
         /// <summary>
         /// 最后一个在前台的其他程序窗口：从前台窗口起按 Z 序向下找第一个可见、有标题、不属于本程序的窗口
+        /// （工具窗口与隐去的窗口除外）
         /// </summary>
         private static IntPtr LastForeignWindow()
         {
@@ -610,12 +610,29 @@ namespace VStart.Controller
             {
                 int pid;
                 GetWindowThreadPid(h, out pid);
-                if (pid != self && h != progman && IsWindowVisible(h) && GetWindText(h).Length > 0)
+                if (pid != self && h != progman && IsWindowVisible(h) && GetWindText(h).Length > 0
+                    && (Common.ResizeWindow.GetWindowLong(h, GWL_EXSTYLE) & WS_EX_TOOLWINDOW) == 0 && !IsCloaked(h))
                 {
                     return h;
                 }
             }
             return IntPtr.Zero;
+        }
+
+        /// <summary>
+        /// 窗口是否被隐去（Windows 8 起挂起的应用窗口可见却看不到；没有 DWM 的系统上不会）
+        /// </summary>
+        private static bool IsCloaked(IntPtr h)
+        {
+            try
+            {
+                int cloaked;
+                return DwmGetWindowAttribute(h, DWMWA_CLOAKED, out cloaked, 4) == 0 && cloaked != 0;
+            }
+            catch (DllNotFoundException)
+            {
+                return false;
+            }
         }
 
         /// <summary>
@@ -680,8 +697,8 @@ namespace VStart.Controller
             IfWindow(LastForeignWindow(), delegate (IntPtr h)
             {
                 // HWND_TOPMOST is -1 and HWND_NOTOPMOST is -2.
-                bool top = (GetWindowLong(h, GWL_EXSTYLE) & WS_EX_TOPMOST) != 0;
-                SetWindowPos(h, (IntPtr)(top ? -2 : -1), 0, 0, 0, 0, SWP_NOMOVE | SWP_NOSIZE);
+                bool top = (Common.ResizeWindow.GetWindowLong(h, GWL_EXSTYLE) & WS_EX_TOPMOST) != 0;
+                Common.ResizeWindow.SetWindowPos(h, (IntPtr)(top ? -2 : -1), 0, 0, 0, 0, SWP_NOMOVE | SWP_NOSIZE);
             });
         }
 

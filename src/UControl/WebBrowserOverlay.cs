@@ -32,7 +32,6 @@ namespace VStart.UControl
             _owner.LocationChanged += delegate { OnSizeLocationChanged(); };
             _owner.SizeChanged += delegate { OnSizeLocationChanged(); };
             placementTarget.SizeChanged += delegate { OnSizeLocationChanged(); };
-            placementTarget.LayoutUpdated += delegate { OnSizeLocationChanged(); };
             OnSizeLocationChanged();
             _window.Show();
         }

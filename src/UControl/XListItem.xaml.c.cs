@@ -227,7 +227,8 @@ namespace VStart.UControl
                 dropLeft.Visibility = Visibility.Hidden;
                 dropRight.Visibility = Visibility.Hidden;
                 // In single-line mode the whole row reacts to the mouse, not just the image. A left
-                // release on the image is marked handled there, so the row does not click again.
+                // release on the image is marked handled in this mode, so the row does not click
+                // again.
                 gMain.MouseEnter += Icon_MouseEnter;
                 gMain.MouseLeave += Icon_MouseLeave;
                 gMain.MouseUp += Icon_MouseUp;
@@ -401,7 +402,8 @@ namespace VStart.UControl
         {
             if (e.ChangedButton == MouseButton.Left)
             {
-                e.Handled = true;
+                // The image's release is not passed on to the row, which has this handler too.
+                if (ParentList.SingleLineMode) e.Handled = true;
                 mouseDownPoint = new Point(0, 0);
                 // In double-click mode the mouse-up that ends a double-click raises no click; the
                 // flag is cleared here, so only that one mouse-up is swallowed.

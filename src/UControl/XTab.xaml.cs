@@ -406,13 +406,15 @@ namespace VStart.UControl{//页签控件
         /// </summary>
         /// <param name="Index">移除元素的索引</param>
         public void RemoveTab(int Index){
+            bool removedSelected=this.curindex==Index;
             this.Tabs.RemoveAt(Index);
+            // A tab removed left of the selected one moves the selection's index down with it.
             if(Index<this.curindex) this.curindex--;
             Layout();
             // curindex is reset to -1 first so that setting SelectedIndex to 0 always counts as a
             // change. That change rebuilds the tabs and raises TabClick, even when 0 was already
             // the selected value.
-            if(this.SelectedIndex==Index){
+            if(removedSelected){
                 this.curindex=-1;
                 this.SelectedIndex=0;
             }
