@@ -63,7 +63,7 @@ namespace VStart.View
         {
             var args = (XList.ItemClickRoutedEventArgs)e;
             var sc = (Shortcut)args.Item.Tag;
-            ShellHelper.Open(sc.Url);
+            ShellHelper.Open(sc.Url, sc.Parameter, sc.Startup);
             this.Close();
         }
 
@@ -89,7 +89,7 @@ namespace VStart.View
             // Close is called inside the loop, yet the loop still opens every shortcut.
             for (int i = 0; i < this._shortcuts.Count; i++) {
                 var item = this._shortcuts[i];
-                ShellHelper.Open(item.Url);
+                ShellHelper.Open(item.Url, item.Parameter, item.Startup);
                 this.Close();
             }
         }
