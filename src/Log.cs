@@ -15,7 +15,7 @@ namespace VStart
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void Debug(String log)
         {
-            Save("Debug", log, true);
+            Save("Debug", log, false);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -97,6 +97,11 @@ namespace VStart.Tests
                 Assert.Equal(new[] { "note", "NotePad", "My Notes" }, loaded.Search("Note", 10).Select(s => s.Name));
                 Assert.Equal(new[] { "note", "NotePad" }, loaded.Search("note", 2).Select(s => s.Name));
                 Assert.Equal(new[] { "记事本" }, loaded.Search("JSB", 10).Select(s => s.Name));
+
+                // Emptying a folder drops only its own items from the search.
+                loaded[0].Single(s => s.IsFolder && s.Name == "note").Clear();
+                Assert.Empty(loaded.Search("JSB", 10));
+                Assert.Equal(new[] { "note", "NotePad", "My Notes" }, loaded.Search("Note", 10).Select(s => s.Name));
             }
         }
     }

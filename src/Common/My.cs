@@ -117,20 +117,22 @@ namespace VStart.Common
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void SetTimerDo(int ms, TimerDoDelegate timerDoEvent)
         {
-            _TimerDoEvent = timerDoEvent;
+            _TimerDoEvent += timerDoEvent;
 
             if (_TimerDoDispatcher == null)
             {
                 _TimerDoDispatcher = new System.Windows.Threading.DispatcherTimer();
-                _TimerDoDispatcher.Interval = new TimeSpan(0, 0, 0, 0, ms);
                 _TimerDoDispatcher.Tick += delegate(Object a, EventArgs b)
                 {
                     _TimerDoDispatcher.Stop();
-                    if (_TimerDoEvent != null)
-                        _TimerDoEvent();
+                    TimerDoDelegate timerDo = _TimerDoEvent;
+                    _TimerDoEvent = null;
+                    if (timerDo != null)
+                        timerDo();
                 };
             }
                 
+            _TimerDoDispatcher.Interval = new TimeSpan(0, 0, 0, 0, ms);
             _TimerDoDispatcher.Start();
         }
 
@@ -143,13 +145,13 @@ namespace VStart.Common
             if (_SetControlFocusDelayDispatcher == null)
             {
                 _SetControlFocusDelayDispatcher = new System.Windows.Threading.DispatcherTimer();
-                _SetControlFocusDelayDispatcher.Interval = new TimeSpan(0, 0, 0, 0, ms);
                 _SetControlFocusDelayDispatcher.Tick += delegate(Object a, EventArgs b)
                 {
                     _SetControlFocusDelayDispatcher.Stop();
                     _SetControlFocusDelay_fe.Focus();
                 };
             }
+            _SetControlFocusDelayDispatcher.Interval = new TimeSpan(0, 0, 0, 0, ms);
 
             _SetControlFocusDelay_fe = fe;
             _SetControlFocusDelayDispatcher.Start();

@@ -125,8 +125,8 @@ namespace VStart.Common
             // one.
             if (msg == 0x0084)
             {
-                m_MousePos.X = (short)(lParam.ToInt32() & 0xffff) / My.DPIX();
-                m_MousePos.Y = (short)((lParam.ToInt32() >> 16) & 0xffff) / My.DPIY();
+                m_MousePos.X = (short)(lParam.ToInt64() & 0xffff) / My.DPIX();
+                m_MousePos.Y = (short)((lParam.ToInt64() >> 16) & 0xffff) / My.DPIY();
                 handled = true;
 
                 double rightx = this.ActualWidth + Left;

@@ -253,6 +253,11 @@ namespace VStart.Model {
         {
             if (dic.ContainsKey(ID))
             {
+                // A folder's descendants leave with it.
+                foreach (Shortcut sub in dic[ID])
+                {
+                    DicRemove(sub.ID);
+                }
                 dic.Remove(ID);
             }
         }

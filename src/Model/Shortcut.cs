@@ -400,7 +400,10 @@ namespace VStart.Model
                     base.Insert((IsRight ? i + 1 : i), item);
                     item.Parent = this;
                     item.Root = this.Root;
-                    Root.DicAdd(item);
+                    if (Root != null)
+                    {
+                        Root.DicAdd(item);
+                    }
                     break;
                 }
             }
@@ -408,8 +411,15 @@ namespace VStart.Model
 
         public new void Clear()
         {
+            // Only this node's children, with their descendants, leave the dictionary.
+            if (Root != null)
+            {
+                foreach (Shortcut s in this)
+                {
+                    Root.DicRemove(s.ID);
+                }
+            }
             base.Clear();
-            Root.DicClear();
         }
 
         public new void RemoveAt(int index)
@@ -417,7 +427,10 @@ namespace VStart.Model
             // The ID is read before base.RemoveAt, because afterwards index refers to a different
             // child, or to none.
             Guid ID = this[index].ID;
-            Root.DicRemove(ID);
+            if (Root != null)
+            {
+                Root.DicRemove(ID);
+            }
             base.RemoveAt(index);
         }
 
@@ -430,7 +443,10 @@ namespace VStart.Model
             for (int i = indexs.Count - 1; i >= 0; i--)
             {
                 Guid ID = this[indexs[i]].ID;
-                this.Root.DicRemove(ID);
+                if (this.Root != null)
+                {
+                    this.Root.DicRemove(ID);
+                }
                 base.RemoveAt(indexs[i]);
             }
         }
@@ -438,7 +454,10 @@ namespace VStart.Model
         public new void Remove(Shortcut Item)
         {
             // DicRemove runs even when Item is not in this list.
-            Root.DicRemove(Item.ID);
+            if (Root != null)
+            {
+                Root.DicRemove(Item.ID);
+            }
             base.Remove(Item);
         }
     }
