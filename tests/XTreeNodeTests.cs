@@ -28,5 +28,31 @@ namespace VStart.Tests
             Assert.Equal(new[] { "dir_z", "file_a", "file_b" }, root.Children.Select(n => n.SortedKey));
             Assert.Equal(new[] { "file_x", "file_y" }, dir.Children.Select(n => n.SortedKey));
         }
+
+        [Fact]
+        public void CopiedAndPromotedNodesPassCheckChangesToTheirNewParent()
+        {
+            var root = Node(null, "");
+            var a = Node(root, "a");
+            Node(a, "a1");
+            Node(a, "a2");
+
+            var copy = a.Clone();
+            copy.Children[0].IsChecked = true;
+
+            Assert.Same(copy, copy.Children[0].Parent);
+            Assert.Null(copy.IsChecked);
+            Assert.Equal(false, a.IsChecked);
+
+            var dir = Node(root, "dir");
+            var only = Node(dir, "only");
+            root.RemoveSimpleParent();
+            root.IsChecked = true;
+            only.IsChecked = false;
+
+            Assert.Equal(new[] { "a", "only" }, root.Children.Select(n => n.SortedKey));
+            Assert.Same(root, only.Parent);
+            Assert.Null(root.IsChecked);
+        }
     }
 }

@@ -63,6 +63,8 @@ namespace VStart.UControl
         {
             if (frames != null) frames.Clear();
             frames = null;
+            // The old frame images leave the canvas, so none of them shows over the new GIF.
+            canvas.Children.Clear();
 
 
             currentFrame = 0;
@@ -354,7 +356,10 @@ namespace VStart.UControl
 
         public void ShowNextFrame()
         {
-            // Advances one frame as if the timer had fired.
+            // Advances one frame as if the timer had fired. With no timer, before any Load or
+            // for a single frame, there is no animation to advance.
+            if (timer == null)
+                return;
             OnTimerTick(null, null);
 
         }

@@ -50,6 +50,8 @@ namespace VStart.UControl
         void ImageButton_MouseLeave(object sender, MouseEventArgs e)
         {
             this.Opacity = moveOpacity;
+            // A press that leaves the image no longer counts as begun here.
+            this.isLeftDown = false;
         }
 
         void ImageButton_MouseDown(object sender, MouseButtonEventArgs e)

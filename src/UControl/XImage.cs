@@ -54,6 +54,8 @@ namespace VStart.UControl
         void XImage_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
             this.Source = VStart.Common.My.Image(_ImageUrl);
+            // A press that leaves the image no longer arms a click.
+            down = false;
         }
 
         /// <summary>

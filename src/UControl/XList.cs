@@ -441,6 +441,7 @@ namespace VStart.UControl
         {
             if (bkWorker == null) {
                 bkWorker = new BackgroundWorker();
+                bkWorker.WorkerSupportsCancellation = true;
                 bkWorker.DoWork += BkWorker_DoWork;
                 bkWorker.RunWorkerAsync();
             }                
@@ -451,7 +452,8 @@ namespace VStart.UControl
             while (!ready) {
                 Thread.Sleep(300);
             }
-            while (true)
+            // Runs until UserControl_Unloaded cancels it.
+            while (!bkWorker.CancellationPending)
             {
                 try
                 {
@@ -621,7 +623,7 @@ namespace VStart.UControl
         /// </summary>
         public ContextMenu GetBackMenu()
         {
-            return pOut.ContextMenu;
+            return pOut2.ContextMenu;
         }
 
         /// <summary>

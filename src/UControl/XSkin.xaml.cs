@@ -207,6 +207,9 @@ namespace VStart.UControl
                         if (string.Compare(f.Directory.FullName, dir.FullName, true) != 0)
                         {
                             f.CopyTo(My.DocPath("Background\\" + f.Name), true);
+                            // A thumbnail cached for an earlier picture of this name is dropped,
+                            // so getThumb makes one from the new picture.
+                            File.Delete(Path.Combine(My.DocDir(@"Background\Thumb"), f.Name));
                         }
                         Kind = SkinKind.Picture;
                         SkinPicture = f.Name;

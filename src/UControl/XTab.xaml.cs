@@ -279,6 +279,7 @@ namespace VStart.UControl{//页签控件
         public void SelectNoEvent(int Index){
             //显示指定的页签
             this.curindex=Index;
+            this.Layout();//根据选择的索引重新构建页签
             this.DisplayCurTab();
         }
         /// <summary>
@@ -345,6 +346,7 @@ namespace VStart.UControl{//页签控件
             foreach(string s in Texts){
                 this.Tabs.Add(new TabItem(s,""));
             }
+            Layout();
         }
         /// <summary>
         /// 批量添加元素
@@ -354,6 +356,7 @@ namespace VStart.UControl{//页签控件
             foreach(TabItem i in Items){
                 this.Tabs.Add(i);
             }
+            Layout();
         }
         /// <summary>
         /// 批量添加元素，包括标题和图标
@@ -666,9 +669,8 @@ namespace VStart.UControl{//页签控件
                     var pos=e.GetPosition(target);
                     target.BorderBrush=new SolidColorBrush(Color.FromArgb(255,28,190,230));
                     // The left or right edge highlight shows on which side of the target the
-                    // dragged tab would go. The midpoint is taken from the dragged tab's width,
-                    // not the target's.
-                    if(pos.X<((Border)src).ActualWidth/2){
+                    // dragged tab would go, split at the target's midpoint.
+                    if(pos.X<target.ActualWidth/2){
                         target.BorderThickness=new Thickness(2,0,0,0);
                     }
                     else
@@ -735,7 +737,7 @@ namespace VStart.UControl{//页签控件
                     args.OldIndex=(int)source.Tag;
                     args.NewIndex=(int)target.Tag;
                     if(args.OldIndex!=args.NewIndex){
-                        args.IsRight=pos.X>=source.ActualWidth/2;
+                        args.IsRight=pos.X>=target.ActualWidth/2;
                         RaiseEvent(args);
                     }
                 }
@@ -760,12 +762,16 @@ namespace VStart.UControl{//页签控件
             }
         }
         private void ListBox_KeyDown(object sender, KeyEventArgs e){
+            // Escape and Enter close the editor themselves. LostFocus is unhooked first, so the
+            // focus loss that hiding the editor raises commits nothing afterwards.
             if(e.Key==Key.Escape){
                 e.Handled=true;
+                tbEdit.LostFocus-=new RoutedEventHandler(ListBox2_LostFocus);
                 CancelEdit();
             }
             if(e.Key==Key.Return){
                 e.Handled=true;
+                tbEdit.LostFocus-=new RoutedEventHandler(ListBox2_LostFocus);
                 OkEdit();
             }
         }
@@ -791,7 +797,8 @@ namespace VStart.UControl{//页签控件
             }
         }
         /// <summary>
-        /// Losing focus commits the edit the same way Enter does.
+        /// Losing focus commits the edit the same way Enter does. StartEdit hooks this again each
+        /// time, after Escape or Enter unhooked it.
         /// </summary>
         private void ListBox2_LostFocus(object sender, RoutedEventArgs e){
             OkEdit();

@@ -127,8 +127,8 @@ namespace VStart.UControl
         }
 
         /// <summary>
-        /// Deep copy of the subtree. The copy keeps the original's Parent reference rather than the
-        /// new parent, and Tag, Name2 and IsExpanded are not copied.
+        /// Deep copy of the subtree. The copy keeps the original's Parent reference, while each
+        /// copied child points to its copied parent. Tag, Name2 and IsExpanded are not copied.
         /// </summary>
         public XTreeNode Clone()
         {
@@ -136,7 +136,9 @@ namespace VStart.UControl
             node.SortedKey = this.SortedKey;
             foreach (var item in this.Children)
             {
-                node.Children.Add(item.Clone());
+                XTreeNode child = item.Clone();
+                child.Parent = node;
+                node.Children.Add(child);
             }
             return node;
         }
@@ -180,7 +182,7 @@ namespace VStart.UControl
         }
         /// <summary>
         /// Any child with exactly one child is replaced by that grandchild, which is appended at
-        /// the end. The grandchild's Parent is not changed.
+        /// the end, and its Parent becomes this node.
         /// </summary>
         public void RemoveSimpleParent()
         {
@@ -202,6 +204,7 @@ namespace VStart.UControl
                 if (child.Children.Count == 1)
                 {
                     this.Children.RemoveAt(i);
+                    child.Children[0].Parent = this;
                     this.Children.Add(child.Children[0]);
                 }
             }

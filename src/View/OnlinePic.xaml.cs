@@ -227,18 +227,19 @@ namespace VStart.View
         }
         /// <summary>
         /// Deletes any existing file first. This makes File.Exists after the download the only
-        /// success test in BgMain_ProgressChanged. Download errors are swallowed, and progress 100
-        /// is still reported.
+        /// success test in BgMain_ProgressChanged. Delete and download errors are swallowed, and
+        /// progress 100 is still reported; a file that could not be deleted, e.g. one in use as
+        /// the background, stays and is applied.
         /// </summary>
         void BgMain_DoWork(object sender, DoWorkEventArgs e)
         {
             System.Threading.Thread.Sleep(100);
-            if (File.Exists(this._downFile))
-            {
-                File.Delete(this._downFile);
-            }
             try
             {
+                if (File.Exists(this._downFile))
+                {
+                    File.Delete(this._downFile);
+                }
                 NetHelper.Download(this._downUrl, this._downFile, this.BgMain);
             }
             catch
@@ -348,21 +349,22 @@ namespace VStart.View
                     // containing "..\".
                     if (!IsInsideDir(destDir, destFile))
                         continue;
+                    // ID and file are shared fields. They hand the finished item from this worker
+                    // to BgThumb_ProgressChanged, which reads them on the UI thread. They are set
+                    // before the download, so a failed one shows on its own tile.
+                    ID = pi.v6skin_id;
+                    file = destFile;
                     if (!File.Exists(destFile))
                     {
                         NetHelper.Download(pi.thumb, destFile);
                     }
-                    // ID and file are shared fields. They hand the finished item from this worker
-                    // to BgThumb_ProgressChanged, which reads them on the UI thread.
-                    ID = pi.v6skin_id;
-                    file = destFile;
-                    // Clearing thumb marks the item as done, so the next run skips it. If the
-                    // download throws, this line is not reached and the same item is tried again
-                    // on the next run.
+                    // Clearing thumb marks the item as done, so the next run skips it.
                     pi.thumb = String.Empty;
                 }
                 catch
                 {
+                    // A failed item is marked done too, so it is not tried again and again.
+                    pi.thumb = String.Empty;
                 }
                 BgThumb.ReportProgress(100);
 

@@ -54,8 +54,11 @@ namespace VStart.View
 
         private void lstMain_SelectionChanged( object sender, SelectionChangedEventArgs e )
         {
-            // Clearing the selection raises this event with no added items, and indexing [0] would
-            // then throw.
+            // Clearing the selection raises this event with no added items; the box then keeps
+            // its text.
+            if ( e.AddedItems.Count == 0 ) {
+                return;
+            }
             string selectStr = e.AddedItems[0].ToString();
             this.tbMain.Text = selectStr;
         }

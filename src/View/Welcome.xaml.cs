@@ -106,7 +106,15 @@ namespace VStart.View
         {
             foreach (DirectoryInfo d in root.GetDirectories())
             {
-                AddLnkToShortcut(d, list, done);
+                // A subfolder that cannot be read is skipped, so the rest of the scan still counts.
+                try
+                {
+                    AddLnkToShortcut(d, list, done);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex.ToString());
+                }
             }
 
             string s, ss, ss1, s2,s3;
