@@ -1,5 +1,7 @@
 using System.Drawing;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using VStart.Controller;
 using VStart.Model;
 using Xunit;
@@ -48,6 +50,25 @@ namespace VStart.Tests
             Assert.Equal(32, IconExtractor.GetIconBitDepth(icons[0]));
             Assert.Equal(32, icons[1].Width);
             Assert.Equal(8, IconExtractor.GetIconBitDepth(icons[1]));
+        }
+
+        [Fact]
+        public void SiteIconWorkerEndsWithTheApplication()
+        {
+            using (var dirs = new TestDirs())
+            {
+                // A site icon not yet cached queues its download and starts the worker; nothing
+                // listens on port 1, so the download fails at once.
+                BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
+                typeof(IconHelper).GetMethod("DownloadFavicon", flags).Invoke(null, new object[] { "http://127.0.0.1:1/favicon.ico" });
+                var worker = (Thread)typeof(IconHelper).GetField("dlThread", flags).GetValue(null);
+                Assert.True(worker.IsBackground);
+
+                // The worker takes the URL within a second or so; wait for that, so it writes into
+                // this test's folder only.
+                for (int i = 0; i < 50 && !Directory.Exists(dirs.PathOf("FaviconCache")); i++)
+                    Thread.Sleep(100);
+            }
         }
 
         /// <summary>An icon image: BITMAPINFOHEADER (height doubled for the mask), palette, pixels, AND mask.</summary>

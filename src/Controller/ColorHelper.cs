@@ -88,17 +88,13 @@ namespace VStart.Controller
         {
             int min = Math.Min(r, Math.Min(g, b));
             int max = Math.Max(r, Math.Max(g, b));
-            // bri is the mean of the largest and smallest channel, so (255, 0, 0) gives 0.5.
-            bri = (max + min) / 510f;
+            // bri is the largest channel, as HSB2RGB reads it, so (255, 0, 0) gives 1.
+            bri = max / 255f;
             if (max == min)
                 sat = 0;
             else {
-                int d2 = max + min;
-                // Above the midpoint the range is divided by the distance to 510, which keeps sat
-                // within 0..1.
-                if (d2 > 255)
-                    d2 = 510 - d2;
-                sat = (float)(max - min) / (float)d2;
+                // sat is the range as a share of the largest channel, so (255, 0, 0) gives 1.
+                sat = (float)(max - min) / (float)max;
             }
             if (max == min)
             {

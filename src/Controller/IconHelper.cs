@@ -79,6 +79,9 @@ namespace VStart.Controller
         public static uint LVSIL_SMALL = 1;
         public static uint SHGFI_SYSICONINDEX = 0x000004000;
 
+        [DllImport("user32.dll")]
+        static extern bool DestroyIcon(IntPtr hIcon);
+
         [DllImport("shell32.dll", EntryPoint = "ExtractIconEx")]
         private extern static int ExtractIconEx( string szFileName, int nIconIndex, IntPtr[] phiconLarge, IntPtr[] phiconSmall, int nIcons);
 
@@ -92,8 +95,8 @@ namespace VStart.Controller
         }
 
         /// <summary>
-        /// Returns null only when an exception is thrown; every other failure path yields the blank
-        /// image.
+        /// Returns null only when an exception is thrown or the shell finds no icon; every other
+        /// failure path yields the blank image.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static BitmapImage GetShortCutIconNull(Model.Shortcut SC)
@@ -252,10 +255,12 @@ namespace VStart.Controller
                 }
             }
 
-            // The worker starts on the first request and never leaves its loop afterwards.
+            // The worker starts on the first request and never leaves its loop afterwards; as a
+            // background thread it ends with the application.
             if (dlThread == null)
             {
                 dlThread = new Thread(DownloadFaviconProc);
+                dlThread.IsBackground = true;
                 dlThread.Start();
             }
         }
@@ -269,9 +274,13 @@ namespace VStart.Controller
                 // Polls once a second and takes at most one URL per pass.
                 Thread.Sleep(1000);
 
-                if (dlQueue.Count > 0)
+                // Taken under the same lock as DownloadFavicon's enqueue.
+                string url = null;
+                lock (dlQueue)
+                    if (dlQueue.Count > 0)
+                        url = dlQueue.Dequeue();
+                if (url != null)
                 {
-                    string url = dlQueue.Dequeue();
                     string cacheFileName = System.IO.Path.Combine(Common.My.DocDir("FaviconCache"), Common.My.MD5(url) + ".ico");
                     try
                     {
@@ -502,7 +511,10 @@ namespace VStart.Controller
                     return null;
                 }            
 
-                return Icon.FromHandle(shFileInfo.hIcon);
+                // A copy owns its own handle, so the shell's handle can be destroyed.
+                Icon icon = (Icon)Icon.FromHandle(shFileInfo.hIcon).Clone();
+                DestroyIcon(shFileInfo.hIcon);
+                return icon;
             }
             catch
             {
@@ -516,7 +528,9 @@ namespace VStart.Controller
         public static BitmapImage GetFileIcon(string file)
         {
             file = RelativeHelper.RealPath(file);
-            return IconToImage(GetFileDrawIcon(file));
+            // Null, as from GetDirectoryIcon, when the shell call fails.
+            Icon icon = GetFileDrawIcon(file);
+            return icon == null ? null : IconToImage(icon);
         }
 
         //获取文件夹图标
@@ -533,7 +547,9 @@ namespace VStart.Controller
                 return null;
 
             Icon icon = Icon.FromHandle(shFileInfo.hIcon);
-            return IconToImage(icon);
+            BitmapImage image = IconToImage(icon);
+            DestroyIcon(shFileInfo.hIcon);
+            return image;
         }
 
         //普通图标转标准BitmapImage图像处理

@@ -15,7 +15,7 @@ namespace VStart.Controller
         public static string GetHtml(string url)
         {
             WebRequest request = WebRequest.Create(url);
-            WebResponse response = request.GetResponse();
+            using WebResponse response = request.GetResponse();
             Stream stream = response.GetResponseStream();
             StreamReader reader = new StreamReader(stream);
             return reader.ReadToEnd();
@@ -41,7 +41,7 @@ namespace VStart.Controller
             try
             {
                 WebRequest request = (WebRequest)ar.AsyncState;
-                WebResponse response = request.EndGetResponse(ar);//End方法返回值  
+                using WebResponse response = request.EndGetResponse(ar);//End方法返回值  
                 Stream stream = response.GetResponseStream();
                 StreamReader reader = new StreamReader(stream);
                 return reader.ReadToEnd();
@@ -55,8 +55,8 @@ namespace VStart.Controller
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetHtml2(string url)
         {
-            WebClient wc = new WebClient();
-            Stream stream = wc.OpenRead(url);
+            using WebClient wc = new WebClient();
+            using Stream stream = wc.OpenRead(url);
             StreamReader read = new StreamReader(stream);
             //下面将html读取到
             string html = read.ReadToEnd();
@@ -79,11 +79,11 @@ namespace VStart.Controller
         public static void Download(string uri, string savePath, BackgroundWorker worker)
         {
             HttpWebRequest hwrWeb = WebRequest.Create(uri) as HttpWebRequest;
-            HttpWebResponse hwrWebResponse = (HttpWebResponse)hwrWeb.GetResponse();
+            using HttpWebResponse hwrWebResponse = (HttpWebResponse)hwrWeb.GetResponse();
             long fileLength = hwrWebResponse.ContentLength;//文件大小
             Stream smRespStream = hwrWebResponse.GetResponseStream();
             // FileMode.Create overwrites any existing file at savePath.
-            Stream fileStream = new FileStream(savePath, FileMode.Create);
+            using Stream fileStream = new FileStream(savePath, FileMode.Create);
             long curLength = 0;
             // Copies in 1024-byte chunks until Read returns 0.
             byte[] read = new byte[1024];
@@ -94,9 +94,9 @@ namespace VStart.Controller
                 fileStream.Write(read, 0, bytesSize);
                 // Integer percentage, e.g. 512 of 2048 bytes gives 51200 / 2048 = 25.
                 int progress = (int)((curLength * 100) / fileLength);
-                // Only values below 100 are reported from inside the loop. A null worker turns
-                // reporting off.
-                if (progress < 100 && worker != null)
+                // Only values below 100 are reported from inside the loop. A null worker, or a
+                // length the server does not give (-1), turns reporting off.
+                if (progress < 100 && worker != null && fileLength > 0)
                 {
                     worker.ReportProgress((int)((curLength * 100) / fileLength));
                 }

@@ -104,6 +104,11 @@ namespace VStart.Controller
             {
                 Log.Error(ex.ToString());
             }
+            finally
+            {
+                if (regkey != null)
+                    regkey.Close();
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -123,6 +128,11 @@ namespace VStart.Controller
             catch
             {
             }
+            finally
+            {
+                if (regkey != null)
+                    regkey.Close();
+            }
             // "" stands for a missing key, a missing value or a failed read. Non-string values
             // come back through ToString.
             return "";
@@ -139,6 +149,11 @@ namespace VStart.Controller
                 return regkey != null;
             }
             catch { }
+            finally
+            {
+                if (regkey != null)
+                    regkey.Close();
+            }
             return false;
         }
 
@@ -152,6 +167,11 @@ namespace VStart.Controller
                 return regkey != null;
             }
             catch { }
+            finally
+            {
+                if (regkey != null)
+                    regkey.Close();
+            }
             return false;
         }
         /// <summary>
@@ -167,7 +187,8 @@ namespace VStart.Controller
             RegistryKey regkey = null;
             try
             {
-                regkey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\YSQD\config", true);
+                // Opened read-only, so a user without administrator rights can read it too.
+                regkey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\YSQD\config");
                 if (regkey != null)
                 {
                     // A missing Channel value makes ToString throw. The catch leaves qid empty, so
@@ -177,6 +198,11 @@ namespace VStart.Controller
 
             }
             catch { }
+            finally
+            {
+                if (regkey != null)
+                    regkey.Close();
+            }
             if (string.IsNullOrEmpty(qid))
                 qid = "mmm" + DateTime.Now.ToString("yyyyMMdd").Substring(2);
             return qid;

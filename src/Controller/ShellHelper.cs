@@ -102,7 +102,7 @@ namespace VStart.Controller
         {
             try
             {
-                Process p = new Process();
+                using Process p = new Process();
                 p.StartInfo.FileName = exe;
                 p.StartInfo.WorkingDirectory = startup;
                 p.StartInfo.Arguments = parameter;
@@ -433,14 +433,18 @@ namespace VStart.Controller
             try
             {
                 // Names are compared without case against ProcessName, which has no ".exe"
-                // extension. An exception on one process ends the loop, so later matches are not
-                // killed.
+                // extension. A process that cannot be killed is skipped, so later matches are
+                // still killed.
                 Process[] procs = Process.GetProcesses();
                 foreach (var proc in procs)
                 {
                     if (string.Compare(name, proc.ProcessName, true) == 0)
                     {
-                        proc.Kill();
+                        try
+                        {
+                            proc.Kill();
+                        }
+                        catch { }
                     }
                 }
             }

@@ -27,7 +27,7 @@ namespace VStart.Controller
                 {
                     // Files already in the documents folder are overwritten; a missing backup file
                     // returns false without logging.
-                    ICSharpCode.Storage.Storage archive = ICSharpCode.Storage.StorageFile.OpenStorageFile(file);
+                    using ICSharpCode.Storage.Storage archive = ICSharpCode.Storage.StorageFile.OpenStorageFile(file);
                     //解压备份文件中的文件到指定目录下，如果已经存在则覆盖
                     archive.ReleaseToDirectory(My.DocDir());
                     return true;
@@ -55,7 +55,7 @@ namespace VStart.Controller
                     // The old backup is deleted first so the archive is always built from scratch.
                     File.Delete(file);
                 }
-                ICSharpCode.Storage.Storage archive = ICSharpCode.Storage.StorageFile.CreateStorageFile(file);
+                using ICSharpCode.Storage.Storage archive = ICSharpCode.Storage.StorageFile.CreateStorageFile(file);
                 string docDir = My.DocDir();
                 archive.CreateStreamFromFile(Path.Combine(docDir, "Data.vs"));
                 archive.CreateStreamFromFile(Path.Combine(docDir, "Config.vs"));
@@ -440,7 +440,7 @@ namespace VStart.Controller
             // The old version's files are read as GB2312. Lines are split on "\n" and trimmed,
             // which also removes "\r"; blank lines are dropped, so callers' line indexes skip
             // empty lines.
-            StreamReader sr = new StreamReader(file, Encoding.GetEncoding("GB2312"));//从根配置文件读取所有配置
+            using StreamReader sr = new StreamReader(file, Encoding.GetEncoding("GB2312"));//从根配置文件读取所有配置
             string[] arr = sr.ReadToEnd().Split('\n');
             List<string> list = new List<string>();
             for (int i = 0; i < arr.Length; i++)

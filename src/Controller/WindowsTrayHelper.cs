@@ -51,12 +51,14 @@ namespace VStart.Controller
 			string strTile = VStart.Common.My.Res("Main.All.Window");
 			try
 			{
+				// The title is read first, so a failed process lookup below still keeps it.
+				strTile = SystemHelper.GetWindText(hwnd);
 				int processId = 0;
 				SystemHelper.GetWindowThreadProcessId(hwnd, out processId);
 				if (processId > 0)
 				{
 					
-					System.Diagnostics.Process process = System.Diagnostics.Process.GetProcessById(processId);
+					using System.Diagnostics.Process process = System.Diagnostics.Process.GetProcessById(processId);
 					if (process != null)
 					{
 						 // MainModule can throw, for example on access being denied. The catch
@@ -64,8 +66,6 @@ namespace VStart.Controller
 						 icon = IconHelper.GetFileDrawIcon(process.MainModule.FileName);
 					}
 				}
-
-				strTile = SystemHelper.GetWindText(hwnd);
 			}
 			catch (Exception ex)
 			{
