@@ -289,7 +289,6 @@ namespace VStart.UControl{//页签控件
         public void Select(int Index){
             //显示指定的页签
             this.SelectNoEvent(Index);
-            this.Layout();
             //触发页签被点击事件
             this.RaiseEvent(new RoutedEventArgs(XTab.TabClickRoutedEvent,this));
         }
