@@ -30,8 +30,8 @@ namespace VStart.Common
             SkinUrl = "http://skin6.seltetro.com/";        //取皮肤包的URL位置
             DebugMode = false;                          //除錯模式, 開啟將會產生一些log訊息出來  
             GreenMode = false;                          //綠色版模式  
-            _TimerDoDlyTime = 0;
-            _TimerDoDelyTimeY = 0;
+            _DpiScaleX = 0;
+            _DpiScaleY = 0;
             _AppDirPath = null;                         //主程式所在目錄的路徑
             _DocDirPath = null;                         //文件所在目錄的路徑, 一般使用者自已的[文档]目录
             Settings = null;                            //各項設定值的資料集
@@ -48,8 +48,8 @@ namespace VStart.Common
         public static Boolean DebugMode;
         public static Boolean GreenMode;
 
-        private static double _TimerDoDlyTime;
-        private static double _TimerDoDelyTimeY;
+        private static double _DpiScaleX;
+        private static double _DpiScaleY;
         private static System.Windows.Threading.DispatcherTimer _TimerDoDispatcher;
         private static TimerDoDelegate _TimerDoEvent;
 
@@ -84,31 +84,31 @@ namespace VStart.Common
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Double DPIX()
         {
-            if (_TimerDoDlyTime == 0)
+            if (_DpiScaleX == 0)
             {
                 using (var g = Graphics.FromHwnd(IntPtr.Zero))
                 {
-                    _TimerDoDlyTime = g.DpiX / 96.0;
-                    _TimerDoDelyTimeY = g.DpiY / 96.0;
+                    _DpiScaleX = g.DpiX / 96.0;
+                    _DpiScaleY = g.DpiY / 96.0;
                 }
             }
 
-            return _TimerDoDlyTime;
+            return _DpiScaleX;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Double DPIY()
         {
-            if (_TimerDoDelyTimeY == 0)
+            if (_DpiScaleY == 0)
             {
                 using (var g = Graphics.FromHwnd(IntPtr.Zero))
                 {
-                    _TimerDoDlyTime = g.DpiX / 96.0;
-                    _TimerDoDelyTimeY = g.DpiY / 96.0;
+                    _DpiScaleX = g.DpiX / 96.0;
+                    _DpiScaleY = g.DpiY / 96.0;
                 }
             }
 
-            return _TimerDoDelyTimeY;
+            return _DpiScaleY;
         }
 
         /// <summary>
