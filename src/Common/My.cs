@@ -122,7 +122,7 @@ namespace VStart.Common
             if (_TimerDoDispatcher == null)
             {
                 _TimerDoDispatcher = new System.Windows.Threading.DispatcherTimer();
-                _TimerDoDispatcher.Tick += delegate(Object a, EventArgs b)
+                _TimerDoDispatcher.Tick += delegate(Object sender, EventArgs e)
                 {
                     _TimerDoDispatcher.Stop();
                     TimerDoDelegate timerDo = _TimerDoEvent;
@@ -145,7 +145,7 @@ namespace VStart.Common
             if (_SetControlFocusDelayDispatcher == null)
             {
                 _SetControlFocusDelayDispatcher = new System.Windows.Threading.DispatcherTimer();
-                _SetControlFocusDelayDispatcher.Tick += delegate(Object a, EventArgs b)
+                _SetControlFocusDelayDispatcher.Tick += delegate(Object sender, EventArgs e)
                 {
                     _SetControlFocusDelayDispatcher.Stop();
                     _SetControlFocusDelay_fe.Focus();
@@ -163,19 +163,19 @@ namespace VStart.Common
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void SetBackDo(int ms, BackDoDelegate backDoEvent)
         {
-            System.ComponentModel.BackgroundWorker d = new System.ComponentModel.BackgroundWorker();
-            d.WorkerReportsProgress = true;
-            d.DoWork += delegate(Object sender, System.ComponentModel.DoWorkEventArgs e)
+            System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
+            worker.WorkerReportsProgress = true;
+            worker.DoWork += delegate(Object sender, System.ComponentModel.DoWorkEventArgs e)
             {
                 System.Threading.Thread.Sleep(new TimeSpan(0, 0, 0, 0, ms));
-                d.ReportProgress(100);
+                worker.ReportProgress(100);
             };
-            d.ProgressChanged += delegate(Object sender, System.ComponentModel.ProgressChangedEventArgs e)
+            worker.ProgressChanged += delegate(Object sender, System.ComponentModel.ProgressChangedEventArgs e)
             {
                 if (e.ProgressPercentage == 100 && backDoEvent != null)
                     backDoEvent();
             };
-            d.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         private static String _AppDirPath;
@@ -298,17 +298,17 @@ namespace VStart.Common
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static String DocDir(String path)
         {
-            String da = Path.Combine(DocDir(), path);
+            String dir = Path.Combine(DocDir(), path);
             try
             {
-                if (!Directory.Exists(da))
+                if (!Directory.Exists(dir))
                 {
-                    Directory.CreateDirectory(da);
+                    Directory.CreateDirectory(dir);
                 }
             }
             catch { }
 
-            return da;
+            return dir;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -727,10 +727,10 @@ namespace VStart.Common
         {
             String r = "";
 
-            var n = new Password(title, msg);
-            Nullable<Boolean> ret = n.ShowDialog();
+            var dialog = new Password(title, msg);
+            Nullable<Boolean> ret = dialog.ShowDialog();
             if (ret == true)
-                r = n.DataContext.ToString();
+                r = dialog.DataContext.ToString();
 
             if (!String.IsNullOrEmpty(r))     //有输入才需要转码
                 return My.MD5(r);
