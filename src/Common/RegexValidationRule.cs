@@ -27,13 +27,13 @@ namespace VStart.Common
 
         public RegexOptions RegexOptions
         {
-            get { return _regexOptions;; }
+            get { return _regexOptions; }
             set { _regexOptions = value; }
         }
 
         public string RegexText
         {
-            get { return _regexText;; }
+            get { return _regexText; }
             set { _regexText = value; }
         }
         #endregion
