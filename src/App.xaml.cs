@@ -230,8 +230,7 @@ namespace VStart
                 return;
             }
             //启动
-            Application app = Application.Current;
-            app.StartupUri = new Uri("View/Main.xaml", UriKind.RelativeOrAbsolute);
+            Application.Current.StartupUri = new Uri("View/Main.xaml", UriKind.RelativeOrAbsolute);
         }
 
         private System.Threading.Mutex Mutex;
