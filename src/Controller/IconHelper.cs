@@ -324,7 +324,7 @@ namespace VStart.Controller
         //传入快捷方式所指向文件
         //强制更新快捷方式图标缓存，供图标设置调用
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static BitmapImage UpateIconCache(string file)
+        public static BitmapImage UpdateIconCache(string file)
         {
             // The key must be computed from the resolved path exactly as GetExtractorIconCache
             // does, or a different entry would be deleted.
