@@ -50,7 +50,7 @@ namespace VStart
                 }
                 else if (Arg.ToLower().Equals("uninstall"))
                 {
-                    StatHelper.SendUnIntall();
+                    StatHelper.SendUnInstall();
                     base.OnStartup(e);
                     Environment.Exit(0);
                     return;

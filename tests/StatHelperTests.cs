@@ -106,7 +106,7 @@ namespace VStart.Tests
         {
             StatHelper.Url = "http://127.0.0.1:" + FreePort() + "/";
             StatHelper.SendInstall("q123", "1");
-            StatHelper.SendUnIntall();
+            StatHelper.SendUnInstall();
             StatHelper.SendActive("a.exe");
             StatHelper.SendExperience("Main_btSkin");
             StatHelper.SendOnline().Abort();

@@ -28,7 +28,7 @@ namespace VStart.Controller
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void SendUnIntall()
+        public static void SendUnInstall()
         {
             Send("uninstall", "qid", RegistryHelper.GetQID()).Join(WaitMs);
         }
