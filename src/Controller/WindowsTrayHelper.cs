@@ -48,11 +48,11 @@ namespace VStart.Controller
 			// These defaults stay in effect if any step of the process or title lookup below
 			// throws.
 			Icon icon = IconHelper.GetFileDrawIcon(VStart.Common.My.AppPath(@"StartButton\32\StartButtonExe.exe"));
-			string strTile = VStart.Common.My.Res("Main.All.Window");
+			string strTitle = VStart.Common.My.Res("Main.All.Window");
 			try
 			{
 				// The title is read first, so a failed process lookup below still keeps it.
-				strTile = SystemHelper.GetWindText(hwnd);
+				strTitle = SystemHelper.GetWindText(hwnd);
 				int processId = 0;
 				SystemHelper.GetWindowThreadProcessId(hwnd, out processId);
 				if (processId > 0)
@@ -71,7 +71,7 @@ namespace VStart.Controller
 			{
 			}
 			
-			TrayHelper trayhelper = new TrayHelper(strTile, icon);
+			TrayHelper trayhelper = new TrayHelper(strTitle, icon);
 			trayhelper.Notify.Tag = hwnd;
 			trayhelper.Notify.MouseDown += new MouseEventHandler(Notify_MouseDown);
 
@@ -84,11 +84,11 @@ namespace VStart.Controller
 			mExit.Tag = hwnd;
 			mExit.Click += new EventHandler(m_Exit_OnClick);
 
-			MenuItem[] childen = new MenuItem[] { mRestore, mExit };
+			MenuItem[] children = new MenuItem[] { mRestore, mExit };
 
 			// Both menu items and the icon carry the window handle in Tag, so the handlers can
 			// find the window without any other state.
-			trayhelper.Notify.ContextMenu = new ContextMenu(childen);
+			trayhelper.Notify.ContextMenu = new ContextMenu(children);
 		
 			// The window is registered before it is hidden, so it can always be found and restored
 			// from the dictionary.
