@@ -13,13 +13,13 @@ namespace VStart.Controller
     public class DispatcherHelper
     {
         #region 属性
-        private Shortcut _icons;
+        private Shortcut _iconshortcut;
         private Image _iconbindimage;
         
         public Shortcut IconShortcut
         {
-            get { return _icons; }
-            set { _icons = value; }
+            get { return _iconshortcut; }
+            set { _iconshortcut = value; }
         }
 
         public Image IconBindImage
