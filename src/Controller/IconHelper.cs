@@ -365,18 +365,18 @@ namespace VStart.Controller
 
         //缓存图标保存函数
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void SaveBitmapImage(BitmapSource bmp, string buf)
+        public static void SaveBitmapImage(BitmapSource bmp, string file)
         {
             try
             {
                 // Any failure, such as a null image or a write error, is swallowed so that caching
                 // never stops an icon from being shown.
-                if (File.Exists(buf))
-                    File.Delete(buf);
+                if (File.Exists(file))
+                    File.Delete(file);
 
                 PngBitmapEncoder pe = new PngBitmapEncoder();
                 pe.Frames.Add(BitmapFrame.Create(bmp));
-                using (Stream s = File.Create(buf))
+                using (Stream s = File.Create(file))
                     pe.Save(s);
             }
             catch { }
