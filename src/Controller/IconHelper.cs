@@ -225,8 +225,7 @@ namespace VStart.Controller
                 // result keeps the background's pixel size.
                 int iconsize = 32;
                 int iconoffset = 16;
-                bg = BitmapSourceToImage(JoinImage(bg, iconImg, iconoffset, iconoffset, iconsize, iconsize));
-                return bg;
+                return BitmapSourceToImage(JoinImage(bg, iconImg, iconoffset, iconoffset, iconsize, iconsize));
             }
             DownloadFavicon(favicon);
             return null;
@@ -586,7 +585,7 @@ namespace VStart.Controller
             buffer.Close();
 
 
-            return (BitmapImage)bi;
+            return bi;
         }
 
         //BitmapImage合并图像
