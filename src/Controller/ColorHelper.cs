@@ -15,21 +15,20 @@ namespace VStart.Controller
         {
             byte red = 0, green = 0, blue = 0;
 
-            double h = 0;
-            double s = 0;
-            double v = 0;
+            double r = 0;
+            double g = 0;
+            double b = 0;
             // Zero saturation gives a grey whose three channels all equal bri.
             if (sat == 0)
             {
-                double d = bri;
-                v = d;
-                s = d;
-                h = d;
+                b = bri;
+                g = bri;
+                r = bri;
             }
             else
             {
-                // Here h, s and v hold red, green and blue. Example: hue 120, sat 1, bri 1 gives i
-                // 2, l 0, o 0 and q 0, so the colour is (0, 255, 0).
+                // Example: hue 120, sat 1, bri 1 gives i 2, l 0, o 0 and q 0, so the colour is
+                // (0, 255, 0).
                 double h6 = hue % 360 / 60;
 
                 int i = (int)Math.Floor(h6);
@@ -40,43 +39,43 @@ namespace VStart.Controller
                 switch (i)
                 {
                     case 0:
-                        h = bri;
-                        s = q;
-                        v = o;
+                        r = bri;
+                        g = q;
+                        b = o;
                         break;
                     case 1:
-                        h = p;
-                        s = bri;
-                        v = o;
+                        r = p;
+                        g = bri;
+                        b = o;
                         break;
                     case 2:
-                        h = o;
-                        s = bri;
-                        v = q;
+                        r = o;
+                        g = bri;
+                        b = q;
                         break;
                     case 3:
-                        h = o;
-                        s = p;
-                        v = bri;
+                        r = o;
+                        g = p;
+                        b = bri;
                         break;
                     case 4:
-                        h = q;
-                        s = o;
-                        v = bri;
+                        r = q;
+                        g = o;
+                        b = bri;
                         break;
                     case 5:
-                        h = bri;
-                        s = o;
-                        v = p;
+                        r = bri;
+                        g = o;
+                        b = p;
                         break;
                     default:
                         break;
                 }
             }
 
-            red = Convert.ToByte(h * 255);
-            green = Convert.ToByte(s * 255);
-            blue = Convert.ToByte(v * 255);
+            red = Convert.ToByte(r * 255);
+            green = Convert.ToByte(g * 255);
+            blue = Convert.ToByte(b * 255);
 
 
             return Color.FromRgb(red, green, blue);
