@@ -21,12 +21,12 @@ namespace VStart.Controller
             return reader.ReadToEnd();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void GetHtmlSync(string url, AsyncCallback callback)
+        public static void GetHtmlAsync(string url, AsyncCallback callback)
         {
             try
             {
                 WebRequest request = WebRequest.Create(url);
-                // The request is passed as AsyncState so GetHtmlSyncResult can call EndGetResponse
+                // The request is passed as AsyncState so GetHtmlAsyncResult can call EndGetResponse
                 // on it. Errors while starting the request are swallowed, and then the callback
                 // never runs.
                 request.BeginGetResponse(callback, request);//BeginGetResponse异步方法  
@@ -36,7 +36,7 @@ namespace VStart.Controller
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string GetHtmlSyncResult(IAsyncResult ar)
+        public static string GetHtmlAsyncResult(IAsyncResult ar)
         {
             try
             {
