@@ -12,7 +12,7 @@ namespace VStart.Controller
     {
         static private readonly string AppRelativePath = "/APP/\\";
         static private readonly string DriveRelativePath = "VS:\\";
-        static private readonly string ReDrivePath = "SS:\\";
+        static private readonly string SysDriveRelativePath = "SS:\\";
         static private readonly string DocRelativePath = "VD\\";
         static private readonly string AppSubPath = "/APP/\\APP\\";
         static private Dictionary<string, string> dic = null;
@@ -29,7 +29,7 @@ namespace VStart.Controller
             {
                 dic = new Dictionary<string, string>();
                 // First three characters of the system directory, e.g. "C:\".
-                dic.Add(ReDrivePath,(Environment.SystemDirectory).Substring(0,3));
+                dic.Add(SysDriveRelativePath,(Environment.SystemDirectory).Substring(0,3));
                 dic.Add(AppRelativePath, VStart.Common.My.AppDirPath);
                 dic.Add(DriveRelativePath, VStart.Common.My.AppDirPath.Substring(0, 3));
                 dic.Add(DocRelativePath, VStart.Common.My.DocDir());
@@ -66,9 +66,9 @@ namespace VStart.Controller
                 return AppRelativePath + path.Substring(app.Length);
             // Paths on the app's drive but outside its folder become "VS:\" plus the rest, e.g.
             // "d:\x.txt" gives "VS:\x.txt".
-            string driver = app.Substring(0, 3);
-            if (Common.My.StartWith(path, driver))
-                return DriveRelativePath + path.Substring(driver.Length);
+            string drive = app.Substring(0, 3);
+            if (Common.My.StartWith(path, drive))
+                return DriveRelativePath + path.Substring(drive.Length);
             return path;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
