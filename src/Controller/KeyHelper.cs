@@ -67,10 +67,10 @@ namespace VStart.Controller
             if (Keys == null)
             {
                 Keys = new Dictionary<int, string>();
-                var v = vKeyStr.Split(',');
-                var v2 = vKeyValueStr.Split(',');
-                for (int i = 0; i < v.Length; i++)
-                    Keys.Add(int.Parse(v[i]), v2[i]);
+                var codes = vKeyStr.Split(',');
+                var names = vKeyValueStr.Split(',');
+                for (int i = 0; i < codes.Length; i++)
+                    Keys.Add(int.Parse(codes[i]), names[i]);
             }
         }
 
