@@ -185,10 +185,10 @@ namespace VStart.Controller
                     ShellExecute(IntPtr.Zero, "open", file, "\"" + url + "\"", "", SW_SHOW);//调用程序打开
                     return;
                 }
-                FileInfo file2 = new FileInfo(url);
+                FileInfo fileInfo = new FileInfo(url);
                 // Commas are stripped from the name sent to statistics, so a name like "a,b.exe"
                 // is reported as "ab.exe".
-                StatHelper.SendActive(file2.Name.Replace(",",""));
+                StatHelper.SendActive(fileInfo.Name.Replace(",",""));
             }
             else
             {
