@@ -221,9 +221,9 @@ namespace VStart.Controller
             List<Shortcut> root = new List<Shortcut>();
             foreach (string u in indexs)
             {
-                List<string> l = ReadFile(Path.Combine(uri, u + ".vst"));
+                List<string> lines = ReadFile(Path.Combine(uri, u + ".vst"));
                 string psw = "";
-                string header = l[0];
+                string header = lines[0];
                 // A header with no comma is encoded; the password is its fifth field after
                 // decoding, otherwise the page has no password.
                 if (header.IndexOf(",") == -1)
@@ -231,76 +231,76 @@ namespace VStart.Controller
                     header = Encrypt.DeCode2(header);
                     psw = header.Split(',')[4].ToLower();
                 }
-                Shortcut s = new Shortcut();
-                s.Root  = data;
-                s.Name = u;
-                s.Password = psw;
-                Shortcut sf = null;
+                Shortcut page = new Shortcut();
+                page.Root  = data;
+                page.Name = u;
+                page.Password = psw;
+                Shortcut folder = null;
                 //读取单个配置
-                for (int i = 1; i < l.Count; i++)
+                for (int i = 1; i < lines.Count; i++)
                 {
-                    string m = l[i];
+                    string line = lines[i];
                     // A line starting with "+" opens a new folder; following item lines belong to
                     // it until the next "+".
-                    string fg = m.Substring(0, 1);
+                    string fg = line.Substring(0, 1);
                     if (fg.Equals("+"))//文件夹
                     {
-                        sf = new Shortcut();
-                        sf.Root = data;
-                        m = m.Substring(1);
-                        if (m.IndexOf(",") == -1)
+                        folder = new Shortcut();
+                        folder.Root = data;
+                        line = line.Substring(1);
+                        if (line.IndexOf(",") == -1)
                         {
-                            sf.Name = Encrypt.DeCode2(m);
-                            sf.Password = "";
+                            folder.Name = Encrypt.DeCode2(line);
+                            folder.Password = "";
                         }
                         else
                         {
-                            sf.Name = Encrypt.DeCode2(m.Split(',')[0]);
-                            sf.Password = Encrypt.DeCode2(m.Split(',')[1]).ToLower();
+                            folder.Name = Encrypt.DeCode2(line.Split(',')[0]);
+                            folder.Password = Encrypt.DeCode2(line.Split(',')[1]).ToLower();
                         }
                         if (isToFolder)//如果转换成文件夹
                         {
-                            sf.IsFolder = true;
-                            s.Add(sf);
+                            folder.IsFolder = true;
+                            page.Add(folder);
                         }
                         else//如果不转换成文件夹
                         {
-                            if (string.IsNullOrEmpty(sf.Password))
+                            if (string.IsNullOrEmpty(folder.Password))
                             {
-                                sf.Password = psw;
+                                folder.Password = psw;
                             }
-                            root.Add(sf);
+                            root.Add(folder);
                         }
                     }
                     else
                     {
                         // Switch, batch and media lines have no counterpart here and are skipped.
                         if (fg.Equals(">") || fg.Equals("<") || fg.Equals("|")) continue;//处理切换符，批处理，多媒体
-                        string[] l2 = m.Split(',');
-                        for (int x = 0; x < l2.Length; x++)
+                        string[] fields = line.Split(',');
+                        for (int x = 0; x < fields.Length; x++)
                         {
-                            l2[x] = Encrypt.DeCode2(l2[x]);
+                            fields[x] = Encrypt.DeCode2(fields[x]);
                         }
                         // A decoded first field containing a comma carries a type prefix; its
                         // second part is decoded again to get the real value.
-                        if (l2[0].IndexOf(",") > -1)
+                        if (fields[0].IndexOf(",") > -1)
                         {
-                            l2[0] = Encrypt.DeCode2(l2[0].Split(',')[1]);//处理文件类型
+                            fields[0] = Encrypt.DeCode2(fields[0].Split(',')[1]);//处理文件类型
                         }
-                        Shortcut s2 = new Shortcut(l2[0], l2[1], l2[2]);
-                        if (s2.Icon.Equals("#"))
+                        Shortcut item = new Shortcut(fields[0], fields[1], fields[2]);
+                        if (item.Icon.Equals("#"))
                         {
-                            s2.Icon = s2.Url;
+                            item.Icon = item.Url;
                         }
-                        s2.Parameter = l2[3];
-                        s2.Startup = l2[4];
-                        s2.ForeColor = l2[5];
-                        s2.Tag = l2[7];
-                        SetShCInfoOf5X(s2);
+                        item.Parameter = fields[3];
+                        item.Startup = fields[4];
+                        item.ForeColor = fields[5];
+                        item.Tag = fields[7];
+                        SetShCInfoOf5X(item);
                         // Items appearing before any "+" line have no folder and are dropped.
-                        if (!string.IsNullOrEmpty(s2.Url) && sf != null)
+                        if (!string.IsNullOrEmpty(item.Url) && folder != null)
                         {
-                            sf.Add(s2);
+                            folder.Add(item);
                         }
                     }
                 }
@@ -309,16 +309,16 @@ namespace VStart.Controller
                 // which is pruned after each page.
                 if (isToFolder)
                 {
-                    for (int i = s.Count - 1; i >= 0; i--)
+                    for (int i = page.Count - 1; i >= 0; i--)
                     {
-                        if (s[i].Count == 0)
+                        if (page[i].Count == 0)
                         {
-                            s.RemoveAt(i);
+                            page.RemoveAt(i);
                         }
                     }
-                    if (s.Count > 0)
+                    if (page.Count > 0)
                     {
-                        root.Add(s);
+                        root.Add(page);
                     }
                 }
                 else
