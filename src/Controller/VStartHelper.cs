@@ -445,10 +445,10 @@ namespace VStart.Controller
             List<string> list = new List<string>();
             for (int i = 0; i < arr.Length; i++)
             {
-                string b = arr[i].Trim();
-                if (!string.IsNullOrEmpty(b))
+                string line = arr[i].Trim();
+                if (!string.IsNullOrEmpty(line))
                 {
-                    list.Add(b);
+                    list.Add(line);
                 }
             }
             return list;
