@@ -42,12 +42,12 @@ namespace VStart.Controller
 		[System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static bool Is64BitOS()
 		{
-			SYSTEM_INFO pp = new SYSTEM_INFO();
+			SYSTEM_INFO info = new SYSTEM_INFO();
 			bool ReturnValue = false;
-			GetNativeSystemInfo(out pp);
+			GetNativeSystemInfo(out info);
 			// 6 is PROCESSOR_ARCHITECTURE_IA64 and 9 is PROCESSOR_ARCHITECTURE_AMD64. Every other
 			// architecture value returns false.
-			switch (pp.wProcessorArchitecture)
+			switch (info.wProcessorArchitecture)
 			{
 				case 6:
 					ReturnValue = true;
