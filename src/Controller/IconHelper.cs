@@ -225,8 +225,7 @@ namespace VStart.Controller
                 // result keeps the background's pixel size.
                 int iconsize = 32;
                 int iconoffset = 16;
-                bg = BitmapSourceToImage(JoinImage(bg, iconImg, iconoffset, iconoffset, iconsize, iconsize));
-                return bg;
+                return BitmapSourceToImage(JoinImage(bg, iconImg, iconoffset, iconoffset, iconsize, iconsize));
             }
             DownloadFavicon(favicon);
             return null;
@@ -324,7 +323,7 @@ namespace VStart.Controller
         //传入快捷方式所指向文件
         //强制更新快捷方式图标缓存，供图标设置调用
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static BitmapImage UpateIconCache(string file)
+        public static BitmapImage UpdateIconCache(string file)
         {
             // The key must be computed from the resolved path exactly as GetExtractorIconCache
             // does, or a different entry would be deleted.
@@ -365,18 +364,18 @@ namespace VStart.Controller
 
         //缓存图标保存函数
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void SaveBitmapImage(BitmapSource bmp, string buf)
+        public static void SaveBitmapImage(BitmapSource bmp, string file)
         {
             try
             {
                 // Any failure, such as a null image or a write error, is swallowed so that caching
                 // never stops an icon from being shown.
-                if (File.Exists(buf))
-                    File.Delete(buf);
+                if (File.Exists(file))
+                    File.Delete(file);
 
                 PngBitmapEncoder pe = new PngBitmapEncoder();
                 pe.Frames.Add(BitmapFrame.Create(bmp));
-                using (Stream s = File.Create(buf))
+                using (Stream s = File.Create(file))
                     pe.Save(s);
             }
             catch { }
@@ -586,7 +585,7 @@ namespace VStart.Controller
             buffer.Close();
 
 
-            return (BitmapImage)bi;
+            return bi;
         }
 
         //BitmapImage合并图像
