@@ -899,19 +899,19 @@ namespace VStart.UControl
             }
         }
 
-        int S1 = -1, S2 = -1;
+        int drawnPageCount = -1, drawnPageIndex = -1;
 
         /// <summary>
         /// 绘制页码
         /// </summary>
         private void DrawPage()
         {
-            if (S1 == PageCount && S2 == PageIndex)
+            if (drawnPageCount == PageCount && drawnPageIndex == PageIndex)
             {
                 return;
             }
-            S1 = PageCount;
-            S2 = PageIndex;
+            drawnPageCount = PageCount;
+            drawnPageIndex = PageIndex;
             pPage.Children.Clear();
             if (PageCount <= 10)
             {
@@ -1071,14 +1071,14 @@ namespace VStart.UControl
         /// </summary>
         bool isMouseDown;
         Point mouseDownPoint;
-        Thickness mouseDowpPoQint;
+        Thickness mouseDownMargin;
         DateTime mouseDownTime;
         private void pOut_MouseMove(object sender, MouseEventArgs e)
         {
             if (isMouseDown)
             {
                 var point = e.GetPosition(gRoot);
-                var to = new Thickness(mouseDowpPoQint.Left + (point.X - mouseDownPoint.X), 0, 0, 0);
+                var to = new Thickness(mouseDownMargin.Left + (point.X - mouseDownPoint.X), 0, 0, 0);
                 var s = My.GetThicknessAnimation(pMain.Margin, to, 0, pMain, new PropertyPath("Margin"));
                 s.Begin();
             }
@@ -1093,7 +1093,7 @@ namespace VStart.UControl
             {
                 isMouseDown = true;
                 mouseDownPoint = e.GetPosition(gRoot);
-                mouseDowpPoQint = pMain.Margin;
+                mouseDownMargin = pMain.Margin;
                 mouseDownTime = DateTime.Now;
             }
         }
