@@ -493,7 +493,7 @@ namespace VStart.UControl
                         bitmap = IconHelper.GetPictureImage(Path);
                     }
                     else {
-                        bitmap = GetLockIamge();
+                        bitmap = GetLockImage();
                         VStart.Controller.IconHelper.SaveBitmapImage(bitmap, Path);
                     }
                         
@@ -527,13 +527,13 @@ namespace VStart.UControl
             }
         }
 
-        private BitmapSource GetLockIamge() {
-            var W9 = (double)IconSize / 4;
+        private BitmapSource GetLockImage() {
+            var quarter = IconSize / 4;
             BitmapSource folder = My.Image("folder" + (Config.IconSize * 16 + 32).ToString());
             var lck = My.Image("lock");
             folder.Freeze();
             lck.Freeze();
-            folder = IconHelper.JoinImage(folder, lck, W9, W9, W9 * 2, W9 * 2);
+            folder = IconHelper.JoinImage(folder, lck, quarter, quarter, quarter * 2, quarter * 2);
             return folder;
         }
 
