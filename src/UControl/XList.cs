@@ -511,8 +511,7 @@ namespace VStart.UControl
                         var Icons = new System.Collections.Generic.List<BitmapImage>();
                         for (int Index = 0; Index < sc.Count; Index++)
                         {
-                            var sccc = sc[Index];
-                            Icons.Add(IconHelper.GetShortCutIcon(sccc));
+                            Icons.Add(IconHelper.GetShortCutIcon(sc[Index]));
                             if (Index >= 3)
                             {
                                 break;
@@ -544,7 +543,7 @@ namespace VStart.UControl
         /// <returns></returns>
         private BitmapSource CombinationICON(System.Collections.Generic.List<BitmapImage> Icons)
         {
-            var W1 = (double)IconSize / 2;
+            var W1 = IconSize / 2;
             var W2 = W1 - 6;
             BitmapSource folder = My.Image("folder" + (Config.IconSize * 16 + 32).ToString());
             folder.Freeze();
@@ -830,10 +829,10 @@ namespace VStart.UControl
         private void GetPageInfo()
         {
             // 视图所能支持的字段数目
-            int Xcount = (int)Math.Floor((double)((this.ActualWidth - 32) / ItemWidth));
+            int Xcount = (int)Math.Floor((this.ActualWidth - 32) / ItemWidth);
 
             // 视图容纳的Y记录
-            int Ycout = (int)Math.Floor((double)(pOut.ActualHeight / ItemHeight));
+            int Ycout = (int)Math.Floor(pOut.ActualHeight / ItemHeight);
 
             Xcount = (Xcount == 0) ? 1 : Xcount;
             Ycout = (Ycout == 0) ? 1 : Ycout;
