@@ -479,7 +479,7 @@ namespace VStart.UControl
             }
         }
 
-        public void LoadFolderSubIcons(XListItem item, Shortcut sc, bool r)
+        public void LoadFolderSubIcons(XListItem item, Shortcut sc, bool rebuild)
         {
             if (sc.IsFolder)
             {
@@ -501,7 +501,7 @@ namespace VStart.UControl
                 else
                 {
                     Path = System.IO.Path.Combine(VStart.Common.My.DocDir("IconCache"), sc.ID.ToString());
-                    if (File.Exists(Path)&&!r)
+                    if (File.Exists(Path)&&!rebuild)
                     {
                         bitmap = IconHelper.GetPictureImage(Path);
                     }
@@ -832,19 +832,19 @@ namespace VStart.UControl
             int Xcount = (int)Math.Floor((this.ActualWidth - 32) / ItemWidth);
 
             // 视图容纳的Y记录
-            int Ycout = (int)Math.Floor(pOut.ActualHeight / ItemHeight);
+            int Ycount = (int)Math.Floor(pOut.ActualHeight / ItemHeight);
 
             Xcount = (Xcount == 0) ? 1 : Xcount;
-            Ycout = (Ycout == 0) ? 1 : Ycout;
+            Ycount = (Ycount == 0) ? 1 : Ycount;
 
-            int p = Xcount * Ycout;
+            int p = Xcount * Ycount;
 
             // 记录集
             pageInfo = new PageInfo
             {
                 PageSize = p,
                 XCount = Xcount,
-                YCount = Ycout,
+                YCount = Ycount,
 
             };
             PageCount = (int)Math.Floor((double)(Items.Count - 1) / (double)p) + 1;
