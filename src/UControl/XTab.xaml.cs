@@ -226,19 +226,19 @@ namespace VStart.UControl{//页签控件
         }
         private void Control_Loaded(object sender, RoutedEventArgs e){
             {
-                ict_CO=new DispatcherTimer();
-                ict_CO.Interval=new TimeSpan(0,0,0,0,500);
-                ict_CO.Tick += ict_CO_Tick;
+                leftScrollTimer=new DispatcherTimer();
+                leftScrollTimer.Interval=new TimeSpan(0,0,0,0,500);
+                leftScrollTimer.Tick += leftScrollTimer_Tick;
             }
             {
-                ict_CO2=new DispatcherTimer();
-                ict_CO2.Interval=new TimeSpan(0,0,0,0,30);
-                ict_CO2.Tick += ict_CO2_Tick;
+                rightScrollTimer=new DispatcherTimer();
+                rightScrollTimer.Interval=new TimeSpan(0,0,0,0,30);
+                rightScrollTimer.Tick += rightScrollTimer_Tick;
             }
             {
-                iMatch=new DispatcherTimer();
-                iMatch.Interval=new TimeSpan(0,0,0,0,600);
-                iMatch.Tick+=new EventHandler(IMatch_Tick);
+                hoverSelectTimer=new DispatcherTimer();
+                hoverSelectTimer.Interval=new TimeSpan(0,0,0,0,600);
+                hoverSelectTimer.Tick+=new EventHandler(hoverSelectTimer_Tick);
             }
             this.Layout();
         }
@@ -682,7 +682,7 @@ namespace VStart.UControl{//页签控件
         private void bOut_DragEnter(object sender, DragEventArgs e) {
             var src=e.Data.GetData(typeof(Border));
             // This handles data dragged in from outside, which carries no Border. Hovering it over
-            // a tab starts iMatch, so the tab under the pointer becomes selected after 600 ms.
+            // a tab starts hoverSelectTimer, so the tab under the pointer becomes selected after 600 ms.
             // Elements whose Tag is not an int are ignored by the empty catch.
             if(src==null){
                 try{
@@ -697,7 +697,7 @@ namespace VStart.UControl{//页签控件
                     }
                     if(i >= 0) {
                         hoverIndex=i;
-                        iMatch.Start();
+                        hoverSelectTimer.Start();
 
                     }
                 }
@@ -717,10 +717,10 @@ namespace VStart.UControl{//页签控件
                 }
             }
             hoverIndex=-1;
-            iMatch.Stop();
+            hoverSelectTimer.Stop();
         }
         private void bOut_Drop(object sender, DragEventArgs e) {
-            iMatch.Stop();
+            hoverSelectTimer.Stop();
             var src=e.Data.GetData(typeof(Border));
             if(src!=null && src is Border){
                 var source=(Border)src;
@@ -899,10 +899,10 @@ namespace VStart.UControl{//页签控件
             }
         }
         private void iLeft_MouseDown(object sender, MouseButtonEventArgs e){
-            // The first press scrolls 30 pixels at once. ict_CO then waits 500 ms before repeating
+            // The first press scrolls 30 pixels at once. leftScrollTimer then waits 500 ms before repeating
             // every 20 ms while the button is held.
-            ict_CO.Interval=new TimeSpan(0,0,0,0,500);
-            ict_CO.Start();
+            leftScrollTimer.Interval=new TimeSpan(0,0,0,0,500);
+            leftScrollTimer.Start();
             LeftFunc();
         }
         private void LeftFunc(){
@@ -911,25 +911,25 @@ namespace VStart.UControl{//页签控件
             // The timer stops once this limit is reached.
             if(left>20){
                 left=20;
-                ict_CO.Stop();
+                leftScrollTimer.Stop();
             }
             this.pMain.Margin=new Thickness(left,0,0,0);
             ContentChanged();
         }
-        private void ict_CO_Tick(object sender, EventArgs e){
-            ict_CO.Interval=new TimeSpan(0,0,0,0,20);
+        private void leftScrollTimer_Tick(object sender, EventArgs e){
+            leftScrollTimer.Interval=new TimeSpan(0,0,0,0,20);
             LeftFunc();
         }
         private void iLeft_MouseUp(object sender, MouseButtonEventArgs e){
             e.Handled=true;
-            ict_CO.Stop();
+            leftScrollTimer.Stop();
         }
         private void iLeft_MouseLeave(object sender, MouseEventArgs e){
-            ict_CO.Stop();
+            leftScrollTimer.Stop();
         }
         private void iRight_MouseDown(object sender, MouseButtonEventArgs e){
-            ict_CO2.Interval=new TimeSpan(0,0,0,0,500);
-            ict_CO2.Start();
+            rightScrollTimer.Interval=new TimeSpan(0,0,0,0,500);
+            rightScrollTimer.Start();
             RightFunc();
         }
         private void RightFunc(){
@@ -938,27 +938,27 @@ namespace VStart.UControl{//页签控件
             // inside the right edge. For ActualWidth 300 and fw 500, the margin stops at -220.
             if(this.ActualWidth-left+20>fw){
                 left=this.ActualWidth-fw-20;
-                ict_CO2.Stop();
+                rightScrollTimer.Stop();
             }
             this.pMain.Margin=new Thickness(left,0,0,0);
             ContentChanged();
         }
-        private void ict_CO2_Tick(object sender, EventArgs e){
-            ict_CO2.Interval=new TimeSpan(0,0,0,0,20);
+        private void rightScrollTimer_Tick(object sender, EventArgs e){
+            rightScrollTimer.Interval=new TimeSpan(0,0,0,0,20);
             RightFunc();
         }
         private void iRight_MouseUp(object sender, MouseButtonEventArgs e){
             e.Handled=true;
-            ict_CO2.Stop();
+            rightScrollTimer.Stop();
         }
         private void iRight_MouseLeave(object sender, MouseEventArgs e){
-            ict_CO2.Stop();
+            rightScrollTimer.Stop();
         }
         /// <summary>
         /// This runs every 600 ms while something is dragged over a tab. Assigning SelectedIndex
         /// raises TabClick, so the hovered tab's content is shown while the drag continues.
         /// </summary>
-        private void IMatch_Tick(object sender, EventArgs e){
+        private void hoverSelectTimer_Tick(object sender, EventArgs e){
             if(hoverIndex>=0 && this.SelectedIndex!=hoverIndex){
                 SelectedIndex=hoverIndex;
             }
@@ -967,29 +967,29 @@ namespace VStart.UControl{//页签控件
         /// Dragging over an arrow scrolls the strip with the same delay and repeat as pressing it.
         /// </summary>
         private void iLeft_DragEnter(object sender, DragEventArgs e) {
-            ict_CO.Interval=new TimeSpan(0,0,0,0,500);
-            ict_CO.Start();
+            leftScrollTimer.Interval=new TimeSpan(0,0,0,0,500);
+            leftScrollTimer.Start();
 
         }
         private void iLeft_DragLeave(object sender, DragEventArgs e) {
-            ict_CO.Stop();
+            leftScrollTimer.Stop();
         }
         private void iLeft_Drop(object sender, DragEventArgs e) {
-            ict_CO.Stop();
+            leftScrollTimer.Stop();
         }
         private void iRight_DragEnter(object sender, DragEventArgs e) {
-            ict_CO2.Interval=new TimeSpan(0,0,0,0,500);
-            ict_CO2.Start();
+            rightScrollTimer.Interval=new TimeSpan(0,0,0,0,500);
+            rightScrollTimer.Start();
         }
         private void iRight_DragLeave(object sender, DragEventArgs e) {
-            ict_CO2.Stop();
+            rightScrollTimer.Stop();
         }
         private void iRight_Drop(object sender, DragEventArgs e) {
-            ict_CO2.Stop();
+            rightScrollTimer.Stop();
         }
-        private DispatcherTimer ict_CO;
-        private DispatcherTimer ict_CO2;
-        private DispatcherTimer iMatch;
+        private DispatcherTimer leftScrollTimer;
+        private DispatcherTimer rightScrollTimer;
+        private DispatcherTimer hoverSelectTimer;
         #endregion
     }
 }
