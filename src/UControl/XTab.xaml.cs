@@ -304,13 +304,13 @@ namespace VStart.UControl{//页签控件
                 this.cm=value;
             }
         }
-        private int orignindex=-1;
+        private int itemMenuOpenIndex=-1;
         public int ItemMenuOpenIndex{
             get{
-                return orignindex;
+                return itemMenuOpenIndex;
             }
             set{
-                orignindex=value;
+                itemMenuOpenIndex=value;
             }
         }
         /// <summary>
@@ -538,8 +538,8 @@ namespace VStart.UControl{//页签控件
                 else
                 {
                     tb.Cursor=Cursors.Hand;
-                    tb.MouseEnter+=new MouseEventHandler(onEnterDg);
-                    tb.MouseLeave+=new MouseEventHandler(onLeaveDg);
+                    tb.MouseEnter+=new MouseEventHandler(onEnterTab);
+                    tb.MouseLeave+=new MouseEventHandler(onLeaveTab);
                     tb.MouseUp+=new MouseButtonEventHandler(onRelease);
                     // Alpha 1 keeps the unselected background almost invisible. It still makes the
                     // border hit-testable, so clicks and hovers anywhere in the tab's full width
@@ -550,8 +550,8 @@ namespace VStart.UControl{//页签控件
                         i2.Source=Controller.IconHelper.GetPictureImage(My.AppPath("Icon\\Class\\"+icon+".png"));
                         i2.Cursor=Cursors.Hand;
                     }
-                    border.MouseEnter+=new MouseEventHandler(onEnterDg);
-                    border.MouseLeave+=new MouseEventHandler(onLeaveDg);
+                    border.MouseEnter+=new MouseEventHandler(onEnterTab);
+                    border.MouseLeave+=new MouseEventHandler(onLeaveTab);
                     border.MouseUp+=new MouseButtonEventHandler(onRelease);
                     border.MouseDown+=new MouseButtonEventHandler(tb_MouseDown);
                 }
@@ -760,17 +760,17 @@ namespace VStart.UControl{//页签控件
                 }
             }
         }
-        private void ListBox_KeyDown(object sender, KeyEventArgs e){
+        private void tbEdit_KeyDown(object sender, KeyEventArgs e){
             // Escape and Enter close the editor themselves. LostFocus is unhooked first, so the
             // focus loss that hiding the editor raises commits nothing afterwards.
             if(e.Key==Key.Escape){
                 e.Handled=true;
-                tbEdit.LostFocus-=new RoutedEventHandler(ListBox2_LostFocus);
+                tbEdit.LostFocus-=new RoutedEventHandler(tbEdit_LostFocus);
                 CancelEdit();
             }
             if(e.Key==Key.Return){
                 e.Handled=true;
-                tbEdit.LostFocus-=new RoutedEventHandler(ListBox2_LostFocus);
+                tbEdit.LostFocus-=new RoutedEventHandler(tbEdit_LostFocus);
                 OkEdit();
             }
         }
@@ -799,7 +799,7 @@ namespace VStart.UControl{//页签控件
         /// Losing focus commits the edit the same way Enter does. StartEdit hooks this again each
         /// time, after Escape or Enter unhooked it.
         /// </summary>
-        private void ListBox2_LostFocus(object sender, RoutedEventArgs e){
+        private void tbEdit_LostFocus(object sender, RoutedEventArgs e){
             OkEdit();
         }
         public void StartEdit(int Index){
@@ -814,10 +814,10 @@ namespace VStart.UControl{//页签控件
             tbEdit.Tag=tb.Tag;
             // Removing the handlers before adding them keeps one subscription each, no matter how
             // many times editing starts.
-            tbEdit.LostFocus-=new RoutedEventHandler(ListBox2_LostFocus);
-            tbEdit.KeyDown-=new KeyEventHandler(ListBox_KeyDown);
-            tbEdit.LostFocus+=new RoutedEventHandler(ListBox2_LostFocus);
-            tbEdit.KeyDown+=new KeyEventHandler(ListBox_KeyDown);
+            tbEdit.LostFocus-=new RoutedEventHandler(tbEdit_LostFocus);
+            tbEdit.KeyDown-=new KeyEventHandler(tbEdit_KeyDown);
+            tbEdit.LostFocus+=new RoutedEventHandler(tbEdit_LostFocus);
+            tbEdit.KeyDown+=new KeyEventHandler(tbEdit_KeyDown);
             tbEdit.Visibility=System.Windows.Visibility.Visible;
             tbEdit.Focus();
             tbEdit.SelectionStart=0;
@@ -855,7 +855,7 @@ namespace VStart.UControl{//页签控件
                 }
             }
         }
-        private void onLeaveDg(object sender, MouseEventArgs e){
+        private void onLeaveTab(object sender, MouseEventArgs e){
             var f=(FrameworkElement)sender;
             int i=(int)f.Tag;
             if(i!=curindex){
@@ -865,7 +865,7 @@ namespace VStart.UControl{//页签控件
                 }
             }
         }
-        private void onEnterDg(object sender, MouseEventArgs e){
+        private void onEnterTab(object sender, MouseEventArgs e){
             var f=(FrameworkElement)sender;
             int i=(int)f.Tag;
             // The selected tab keeps its own background, so hover highlighting skips it.
