@@ -507,18 +507,18 @@ namespace VStart.UControl{//页签控件
                 // 0, so items are centred on 0 until Layout runs again.
                 Canvas.SetTop(tb,(pMain.ActualHeight-h)/2);
 
-                Image i2=null;
+                Image iconImage=null;
                 if(!string.IsNullOrEmpty(icon)){
-                    i2=new Image();
-                    i2.Height=IconSize;
-                    i2.Width=IconSize;
-                    i2.Name="Icon"+i.ToString();
-                    i2.Stretch=Stretch.Fill;
-                    i2.ToolTip=text;
-                    pMain.RegisterName(i2.Name,i2);
-                    pMain.Children.Add(i2);
-                    Canvas.SetLeft(i2,all+padding);
-                    Canvas.SetTop(i2,(pMain.ActualHeight-IconSize)/2);
+                    iconImage=new Image();
+                    iconImage.Height=IconSize;
+                    iconImage.Width=IconSize;
+                    iconImage.Name="Icon"+i.ToString();
+                    iconImage.Stretch=Stretch.Fill;
+                    iconImage.ToolTip=text;
+                    pMain.RegisterName(iconImage.Name,iconImage);
+                    pMain.Children.Add(iconImage);
+                    Canvas.SetLeft(iconImage,all+padding);
+                    Canvas.SetTop(iconImage,(pMain.ActualHeight-IconSize)/2);
 
 
                 }
@@ -531,8 +531,8 @@ namespace VStart.UControl{//页签控件
                 if(i==curindex){
                     tb.Foreground=new SolidColorBrush(Color.FromRgb(28,190,230));
                     border.Background=new SolidColorBrush(Color.FromArgb(38,0,0,0));
-                    if(i2!=null){
-                        i2.Source=Controller.IconHelper.GetPictureImage(My.AppPath("Icon\\Class\\"+icon+"_S.png"));
+                    if(iconImage!=null){
+                        iconImage.Source=Controller.IconHelper.GetPictureImage(My.AppPath("Icon\\Class\\"+icon+"_S.png"));
                     }
                 }
                 else
@@ -546,9 +546,9 @@ namespace VStart.UControl{//页签控件
                     // are caught, not only over the text.
                     border.Background=new SolidColorBrush(Color.FromArgb(1,255,255,255));
                     border.Cursor=Cursors.Hand;
-                    if(i2!=null){
-                        i2.Source=Controller.IconHelper.GetPictureImage(My.AppPath("Icon\\Class\\"+icon+".png"));
-                        i2.Cursor=Cursors.Hand;
+                    if(iconImage!=null){
+                        iconImage.Source=Controller.IconHelper.GetPictureImage(My.AppPath("Icon\\Class\\"+icon+".png"));
+                        iconImage.Cursor=Cursors.Hand;
                     }
                     border.MouseEnter+=new MouseEventHandler(onEnterTab);
                     border.MouseLeave+=new MouseEventHandler(onLeaveTab);
@@ -833,14 +833,14 @@ namespace VStart.UControl{//页签控件
             if(this.curindex>=0){
                 // Scrolling happens only when the content is wider than the control. Otherwise the
                 // strip is reset to offset 0.
-                bool fit=this.fw>this.ActualWidth;//全部的宽度大于当前的宽度意味着要滚动
-                if(fit){
-                    var rs2=(Border)pMain.FindName("TabBack"+((int)this.curindex).ToString());
-                    var l=Canvas.GetLeft(rs2);
+                bool overflow=this.fw>this.ActualWidth;//全部的宽度大于当前的宽度意味着要滚动
+                if(overflow){
+                    var tabBack=(Border)pMain.FindName("TabBack"+((int)this.curindex).ToString());
+                    var l=Canvas.GetLeft(tabBack);
                     // The selected tab's right edge is kept at least 20 pixels inside the right
                     // side, so it clears the right arrow.
-                    if(l+rs2.Width+pMain.Margin.Left>this.ActualWidth-20){
-                        this.pMain.Margin=new Thickness(this.ActualWidth-l-rs2.Width-20,0,0,0);
+                    if(l+tabBack.Width+pMain.Margin.Left>this.ActualWidth-20){
+                        this.pMain.Margin=new Thickness(this.ActualWidth-l-tabBack.Width-20,0,0,0);
                     }
                     // The left edge check runs second, so the 20-pixel left margin wins when a tab
                     // is wider than the visible area.
@@ -859,9 +859,9 @@ namespace VStart.UControl{//页签控件
             var f=(FrameworkElement)sender;
             int i=(int)f.Tag;
             if(i!=curindex){
-                var rs1=this.pMain.FindName("TabBack"+((int)i).ToString()) as Border;
-                if(rs1!=null){
-                    rs1.Background=new SolidColorBrush(Color.FromArgb(1,255,255,255));
+                var tabBack=this.pMain.FindName("TabBack"+((int)i).ToString()) as Border;
+                if(tabBack!=null){
+                    tabBack.Background=new SolidColorBrush(Color.FromArgb(1,255,255,255));
                 }
             }
         }
@@ -870,9 +870,9 @@ namespace VStart.UControl{//页签控件
             int i=(int)f.Tag;
             // The selected tab keeps its own background, so hover highlighting skips it.
             if(i!=curindex){
-                var rs1=this.pMain.FindName("TabBack"+((int)i).ToString()) as Border;
-                if(rs1!=null){
-                    rs1.Background=new SolidColorBrush(Color.FromArgb(38,255,255,255));
+                var tabBack=this.pMain.FindName("TabBack"+((int)i).ToString()) as Border;
+                if(tabBack!=null){
+                    tabBack.Background=new SolidColorBrush(Color.FromArgb(38,255,255,255));
                 }
             }
         }
@@ -886,10 +886,10 @@ namespace VStart.UControl{//页签控件
             // The arrows show only while the content overflows. Their images switch to the "_down"
             // variants at the scroll limits: the left arrow once the margin reaches 20, and the
             // right arrow once the end of the content is in view.
-            bool fit=this.fw>this.ActualWidth;//全部的宽度大于当前的宽度意味着要滚动
-            iLeft.Visibility=fit?System.Windows.Visibility.Visible:System.Windows.Visibility.Hidden;
-            iRight.Visibility=fit?System.Windows.Visibility.Visible:System.Windows.Visibility.Hidden;
-            if(fit){
+            bool overflow=this.fw>this.ActualWidth;//全部的宽度大于当前的宽度意味着要滚动
+            iLeft.Visibility=overflow?System.Windows.Visibility.Visible:System.Windows.Visibility.Hidden;
+            iRight.Visibility=overflow?System.Windows.Visibility.Visible:System.Windows.Visibility.Hidden;
+            if(overflow){
                 iLeft.ImageUrl=pMain.Margin.Left<20?"left":"left_down";
                 iRight.ImageUrl=this.ActualWidth-pMain.Margin.Left+20<this.fw?"right":"right_down";
             }
