@@ -642,7 +642,7 @@ namespace VStart.UControl{//页签控件
                     Point p1=e.GetPosition(bOut);
                     double x=p1.X-dragStart.X;
                     if(Math.Abs(x)>10){
-                        var border=(Border)pMain.FindName("TabBack"+(int)id);
+                        var border=(Border)pMain.FindName("TabBack"+id);
                         if(border!=null){
                             DragDrop.DoDragDrop(fe,new DataObject(typeof(Border),border),DragDropEffects.Move);
                         }
@@ -835,7 +835,7 @@ namespace VStart.UControl{//页签控件
                 // strip is reset to offset 0.
                 bool overflow=this.fw>this.ActualWidth;//全部的宽度大于当前的宽度意味着要滚动
                 if(overflow){
-                    var tabBack=(Border)pMain.FindName("TabBack"+((int)this.curindex).ToString());
+                    var tabBack=(Border)pMain.FindName("TabBack"+this.curindex.ToString());
                     var l=Canvas.GetLeft(tabBack);
                     // The selected tab's right edge is kept at least 20 pixels inside the right
                     // side, so it clears the right arrow.
@@ -859,7 +859,7 @@ namespace VStart.UControl{//页签控件
             var f=(FrameworkElement)sender;
             int i=(int)f.Tag;
             if(i!=curindex){
-                var tabBack=this.pMain.FindName("TabBack"+((int)i).ToString()) as Border;
+                var tabBack=this.pMain.FindName("TabBack"+i.ToString()) as Border;
                 if(tabBack!=null){
                     tabBack.Background=new SolidColorBrush(Color.FromArgb(1,255,255,255));
                 }
@@ -870,7 +870,7 @@ namespace VStart.UControl{//页签控件
             int i=(int)f.Tag;
             // The selected tab keeps its own background, so hover highlighting skips it.
             if(i!=curindex){
-                var tabBack=this.pMain.FindName("TabBack"+((int)i).ToString()) as Border;
+                var tabBack=this.pMain.FindName("TabBack"+i.ToString()) as Border;
                 if(tabBack!=null){
                     tabBack.Background=new SolidColorBrush(Color.FromArgb(38,255,255,255));
                 }
