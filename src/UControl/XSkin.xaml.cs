@@ -19,7 +19,7 @@ namespace VStart.UControl
     {
         double HSBH;
 
-        Image imgClose = new Image();
+        Image imgSelect = new Image();
         Border bMenu;
         public static readonly RoutedEvent SkinSelectRoutedEvent =
             EventManager.RegisterRoutedEvent("SkinSelectRoutedEvent", RoutingStrategy.Bubble,
@@ -39,12 +39,12 @@ namespace VStart.UControl
 
         void XSkin_Loaded(object sender, RoutedEventArgs e)
         {
-            imgClose.Width = 16;
-            imgClose.Height = 16;
-            imgClose.Source = My.Image("select");
-            imgClose.HorizontalAlignment = HorizontalAlignment.Right;
-            imgClose.VerticalAlignment = VerticalAlignment.Bottom;
-            imgClose.Margin = new Thickness(0, 0, 10, 10);
+            imgSelect.Width = 16;
+            imgSelect.Height = 16;
+            imgSelect.Source = My.Image("select");
+            imgSelect.HorizontalAlignment = HorizontalAlignment.Right;
+            imgSelect.VerticalAlignment = VerticalAlignment.Bottom;
+            imgSelect.Margin = new Thickness(0, 0, 10, 10);
         }
 
         /// <summary>
@@ -138,19 +138,19 @@ namespace VStart.UControl
                 FileInfo f = My.DocFile("Background\\" + SkinPicture);
                 if (f.Exists)
                 {
-                    // imgClose is a single shared element and can only have one parent. It must be
+                    // imgSelect is a single shared element and can only have one parent. It must be
                     // taken out of the old thumbnail before it is added to another, or WPF throws.
-                    if (imgClose.Tag != null)
+                    if (imgSelect.Tag != null)
                     {
-                        Grid gold = imgClose.Tag as Grid;
-                        if (gold != null)
+                        Grid oldGrid = imgSelect.Tag as Grid;
+                        if (oldGrid != null)
                         {
-                            gold.Children.Remove(imgClose);
+                            oldGrid.Children.Remove(imgSelect);
                         }
                     }
                     Grid g = getThumb(f);
-                    g.Children.Add(imgClose);
-                    imgClose.Tag = g;
+                    g.Children.Add(imgSelect);
+                    imgSelect.Tag = g;
                     gPics.Children.Add(g);
                     count++;
                 }
@@ -318,18 +318,18 @@ namespace VStart.UControl
 
         void b_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (imgClose.Tag != null)
+            if (imgSelect.Tag != null)
             {
-                Grid gold = imgClose.Tag as Grid;
-                if (gold != null)
+                Grid oldGrid = imgSelect.Tag as Grid;
+                if (oldGrid != null)
                 {
-                    gold.Children.Remove(imgClose);
+                    oldGrid.Children.Remove(imgSelect);
                 }
             }
             Border b = (Border)sender;
             Grid g = (Grid)b.Tag;
-            g.Children.Add(imgClose);
-            imgClose.Tag = g;
+            g.Children.Add(imgSelect);
+            imgSelect.Tag = g;
             
 
             Kind = SkinKind.Picture;
