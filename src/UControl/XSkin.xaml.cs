@@ -338,7 +338,7 @@ namespace VStart.UControl
         }
 
 
-        void iSlider_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        void iSlider_MouseDown(object sender, MouseButtonEventArgs e)
         {
             if (e.ChangedButton == System.Windows.Input.MouseButton.Left)
             {
@@ -397,7 +397,7 @@ namespace VStart.UControl
             }
         }
 
-        void bColor_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        void bColor_MouseDown(object sender, MouseButtonEventArgs e)
         {
             if (e.ChangedButton == System.Windows.Input.MouseButton.Left)
             {
