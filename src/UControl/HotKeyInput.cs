@@ -18,13 +18,13 @@ namespace VStart.UControl
         /// True once a full combination has been recorded, or after Esc or Enter. False while only
         /// modifiers are held.
         /// </summary>
-        private bool _keyEsc = true;
+        private bool _keyComplete = true;
 
 
         #region 构造
         public HotKeyInput()
         {
-            _keyEsc = true;
+            _keyComplete = true;
             // Read-only so typed characters are never inserted; the text is set only by the key
             // handler.
             this.IsReadOnly = true;
@@ -44,7 +44,7 @@ namespace VStart.UControl
         {
             // If focus leaves before a main key was pressed, partial text such as "Ctrl+" is
             // cleared.
-            if (!_keyEsc)
+            if (!_keyComplete)
             {
                 this.Text = "";
             }
@@ -77,7 +77,7 @@ namespace VStart.UControl
         /// <param name="e"></param>
         void HotKeyInput_PreviewKeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (!_keyEsc)
+            if (!_keyComplete)
             {
                 this.Text = "";
             }
@@ -90,7 +90,7 @@ namespace VStart.UControl
         /// <param name="e"></param>
         void HotKeyInput_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            _keyEsc = false;
+            _keyComplete = false;
 
             string keys = "";
 
@@ -119,7 +119,7 @@ namespace VStart.UControl
             {
                 if (Controller.KeyHelper.KeyState(k.Key))
                 {
-                    keyName = k.Value as string;
+                    keyName = k.Value;
                     break;
                 }
             }
@@ -138,7 +138,7 @@ namespace VStart.UControl
             }
             if (!string.IsNullOrEmpty(keyName))
             {
-                _keyEsc = true;
+                _keyComplete = true;
             }
 
             this.Text = keys;
