@@ -103,8 +103,7 @@ namespace VStart.UControl
                     return false;
                 }
 
-                bool result = RegisterHotKey(hWnd, hotKeyId, modifiers, vk);
-                return result;
+                return RegisterHotKey(hWnd, hotKeyId, modifiers, vk);
 
             }
 
