@@ -83,7 +83,7 @@ namespace VStart.UControl
             ((Border)Template.FindName("bLayoutRoot", this)).Clip = rgClip = new RectangleGeometry();
             gBack.BitmapEffect = beBack = new BlurBitmapEffect { Radius = 0 };
             btClose.Click += btClose_Click;
-            SizeChanged += SizeChanged_1;
+            SizeChanged += XForm_SizeChanged;
             MouseDown += XForm_MouseDown;
             Loaded += XForm_Loaded;
         }
@@ -94,7 +94,7 @@ namespace VStart.UControl
             this.RaiseEvent(args);
         }
 
-        private void SizeChanged_1(object sender, SizeChangedEventArgs e)
+        private void XForm_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // Keeps the clip equal to the control's current size so content never draws past its
             // bounds.
