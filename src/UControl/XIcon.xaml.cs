@@ -29,8 +29,8 @@ namespace VStart.UControl
 
         private int _iconWidth = 32;
         private int _iconHeight = 32;
-        private int _deletIconWidth = 20;
-        private int _deletIconHeight = 20;
+        private int _deleteIconWidth = 20;
+        private int _deleteIconHeight = 20;
         private bool _AlwaysShowDelete = false;
         public XIcon()
         {
@@ -62,13 +62,13 @@ namespace VStart.UControl
 
         public int DeleteIconWidth
         {
-            get { return _deletIconWidth; }
-            set { _deletIconWidth = value ; }
+            get { return _deleteIconWidth; }
+            set { _deleteIconWidth = value ; }
         }
         public int DeleteIconHeight
         {
-            get { return _deletIconHeight; }
-            set { _deletIconHeight = value ; }
+            get { return _deleteIconHeight; }
+            set { _deleteIconHeight = value ; }
         }
         /// <summary>
         /// The setter changes visibility at once. True keeps the delete button shown and turns off
