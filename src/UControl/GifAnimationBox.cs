@@ -129,8 +129,8 @@ namespace VStart.UControl
             // The layout is 0x21, 0xF9, block size, packed flags, a 2-byte delay and the
             // transparent index, then sub-blocks. retPos skips the introducer, label, size byte
             // and block. With size 4 that is pos + 7.
-            int Byte = bytes[pos + 2] ;
-            retPos = pos + Byte + 2 + 1;
+            int blockSize = bytes[pos + 2] ;
+            retPos = pos + blockSize + 2 + 1;
 
 
             byte Packed = bytes[pos + 3];
@@ -232,12 +232,12 @@ namespace VStart.UControl
         {
             int retPos = pos;
 
-            int Byte = bytes[pos + 2];
-            retPos = pos + Byte + 2 + 1;
+            int blockSize = bytes[pos + 2];
+            retPos = pos + blockSize + 2 + 1;
 
-            // Byte > 10 means the 8-character identifier fits in the block. In a NETSCAPE block
+            // blockSize > 10 means the 8-character identifier fits in the block. In a NETSCAPE block
             // the 16-bit loop count sits at pos + 16.
-            if (bytes[pos + 1] == 255 && Byte > 10)
+            if (bytes[pos + 1] == 255 && blockSize > 10)
             {
                 string str = System.Text.Encoding.ASCII.GetString(bytes, pos + 3,  8);
                 if (str == "NETSCAPE")
