@@ -140,8 +140,7 @@ namespace VStart.UControl
 
             // The delay is in hundredths of a second, and it is multiplied by 10 to get
             // milliseconds. Delay 10 gives 100 ms.
-            ushort DelayTime = System.BitConverter.ToUInt16(bytes, pos + 4);
-            currentDescriptor.delayTime = DelayTime;
+            currentDescriptor.delayTime = System.BitConverter.ToUInt16(bytes, pos + 4);
 
             while (bytes[retPos] != BlockTerminator)
             {
@@ -158,11 +157,9 @@ namespace VStart.UControl
         /// </summary>
         private int ReadLogicalScreenDescriptor(byte[] bytes, int pos)
         {
-            ushort Width = System.BitConverter.ToUInt16(bytes, pos);
-            this.logicalWidth = Width;
+            this.logicalWidth = System.BitConverter.ToUInt16(bytes, pos);
 
-            ushort Height = System.BitConverter.ToUInt16(bytes, pos + 2);
-            this.logicalHeight = Height;
+            this.logicalHeight = System.BitConverter.ToUInt16(bytes, pos + 2);
 
             byte flag = bytes[pos + 4];
 
