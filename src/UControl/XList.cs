@@ -479,7 +479,7 @@ namespace VStart.UControl
             }
         }
 
-        public void LoadFolderSubIcons(XListItem item, Shortcut sc, bool r)
+        public void LoadFolderSubIcons(XListItem item, Shortcut sc, bool rebuild)
         {
             if (sc.IsFolder)
             {
@@ -493,7 +493,7 @@ namespace VStart.UControl
                         bitmap = IconHelper.GetPictureImage(Path);
                     }
                     else {
-                        bitmap = GetLockIamge();
+                        bitmap = GetLockImage();
                         VStart.Controller.IconHelper.SaveBitmapImage(bitmap, Path);
                     }
                         
@@ -501,7 +501,7 @@ namespace VStart.UControl
                 else
                 {
                     Path = System.IO.Path.Combine(VStart.Common.My.DocDir("IconCache"), sc.ID.ToString());
-                    if (File.Exists(Path)&&!r)
+                    if (File.Exists(Path)&&!rebuild)
                     {
                         bitmap = IconHelper.GetPictureImage(Path);
                     }
@@ -511,8 +511,7 @@ namespace VStart.UControl
                         var Icons = new System.Collections.Generic.List<BitmapImage>();
                         for (int Index = 0; Index < sc.Count; Index++)
                         {
-                            var sccc = sc[Index];
-                            Icons.Add(IconHelper.GetShortCutIcon(sccc));
+                            Icons.Add(IconHelper.GetShortCutIcon(sc[Index]));
                             if (Index >= 3)
                             {
                                 break;
@@ -527,13 +526,13 @@ namespace VStart.UControl
             }
         }
 
-        private BitmapSource GetLockIamge() {
-            var W9 = (double)IconSize / 4;
+        private BitmapSource GetLockImage() {
+            var quarter = IconSize / 4;
             BitmapSource folder = My.Image("folder" + (Config.IconSize * 16 + 32).ToString());
             var lck = My.Image("lock");
             folder.Freeze();
             lck.Freeze();
-            folder = IconHelper.JoinImage(folder, lck, W9, W9, W9 * 2, W9 * 2);
+            folder = IconHelper.JoinImage(folder, lck, quarter, quarter, quarter * 2, quarter * 2);
             return folder;
         }
 
@@ -544,7 +543,7 @@ namespace VStart.UControl
         /// <returns></returns>
         private BitmapSource CombinationICON(System.Collections.Generic.List<BitmapImage> Icons)
         {
-            var W1 = (double)IconSize / 2;
+            var W1 = IconSize / 2;
             var W2 = W1 - 6;
             BitmapSource folder = My.Image("folder" + (Config.IconSize * 16 + 32).ToString());
             folder.Freeze();
@@ -830,22 +829,22 @@ namespace VStart.UControl
         private void GetPageInfo()
         {
             // 视图所能支持的字段数目
-            int Xcount = (int)Math.Floor((double)((this.ActualWidth - 32) / ItemWidth));
+            int Xcount = (int)Math.Floor((this.ActualWidth - 32) / ItemWidth);
 
             // 视图容纳的Y记录
-            int Ycout = (int)Math.Floor((double)(pOut.ActualHeight / ItemHeight));
+            int Ycount = (int)Math.Floor(pOut.ActualHeight / ItemHeight);
 
             Xcount = (Xcount == 0) ? 1 : Xcount;
-            Ycout = (Ycout == 0) ? 1 : Ycout;
+            Ycount = (Ycount == 0) ? 1 : Ycount;
 
-            int p = Xcount * Ycout;
+            int p = Xcount * Ycount;
 
             // 记录集
             pageInfo = new PageInfo
             {
                 PageSize = p,
                 XCount = Xcount,
-                YCount = Ycout,
+                YCount = Ycount,
 
             };
             PageCount = (int)Math.Floor((double)(Items.Count - 1) / (double)p) + 1;
@@ -899,19 +898,19 @@ namespace VStart.UControl
             }
         }
 
-        int S1 = -1, S2 = -1;
+        int drawnPageCount = -1, drawnPageIndex = -1;
 
         /// <summary>
         /// 绘制页码
         /// </summary>
         private void DrawPage()
         {
-            if (S1 == PageCount && S2 == PageIndex)
+            if (drawnPageCount == PageCount && drawnPageIndex == PageIndex)
             {
                 return;
             }
-            S1 = PageCount;
-            S2 = PageIndex;
+            drawnPageCount = PageCount;
+            drawnPageIndex = PageIndex;
             pPage.Children.Clear();
             if (PageCount <= 10)
             {
@@ -1071,14 +1070,14 @@ namespace VStart.UControl
         /// </summary>
         bool isMouseDown;
         Point mouseDownPoint;
-        Thickness mouseDowpPoQint;
+        Thickness mouseDownMargin;
         DateTime mouseDownTime;
         private void pOut_MouseMove(object sender, MouseEventArgs e)
         {
             if (isMouseDown)
             {
                 var point = e.GetPosition(gRoot);
-                var to = new Thickness(mouseDowpPoQint.Left + (point.X - mouseDownPoint.X), 0, 0, 0);
+                var to = new Thickness(mouseDownMargin.Left + (point.X - mouseDownPoint.X), 0, 0, 0);
                 var s = My.GetThicknessAnimation(pMain.Margin, to, 0, pMain, new PropertyPath("Margin"));
                 s.Begin();
             }
@@ -1093,7 +1092,7 @@ namespace VStart.UControl
             {
                 isMouseDown = true;
                 mouseDownPoint = e.GetPosition(gRoot);
-                mouseDowpPoQint = pMain.Margin;
+                mouseDownMargin = pMain.Margin;
                 mouseDownTime = DateTime.Now;
             }
         }

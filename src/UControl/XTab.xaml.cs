@@ -226,19 +226,19 @@ namespace VStart.UControl{//页签控件
         }
         private void Control_Loaded(object sender, RoutedEventArgs e){
             {
-                ict_CO=new DispatcherTimer();
-                ict_CO.Interval=new TimeSpan(0,0,0,0,500);
-                ict_CO.Tick += ict_CO_Tick;
+                leftScrollTimer=new DispatcherTimer();
+                leftScrollTimer.Interval=new TimeSpan(0,0,0,0,500);
+                leftScrollTimer.Tick += leftScrollTimer_Tick;
             }
             {
-                ict_CO2=new DispatcherTimer();
-                ict_CO2.Interval=new TimeSpan(0,0,0,0,30);
-                ict_CO2.Tick += ict_CO2_Tick;
+                rightScrollTimer=new DispatcherTimer();
+                rightScrollTimer.Interval=new TimeSpan(0,0,0,0,30);
+                rightScrollTimer.Tick += rightScrollTimer_Tick;
             }
             {
-                iMatch=new DispatcherTimer();
-                iMatch.Interval=new TimeSpan(0,0,0,0,600);
-                iMatch.Tick+=new EventHandler(IMatch_Tick);
+                hoverSelectTimer=new DispatcherTimer();
+                hoverSelectTimer.Interval=new TimeSpan(0,0,0,0,600);
+                hoverSelectTimer.Tick+=new EventHandler(hoverSelectTimer_Tick);
             }
             this.Layout();
         }
@@ -304,13 +304,13 @@ namespace VStart.UControl{//页签控件
                 this.cm=value;
             }
         }
-        private int orignindex=-1;
+        private int itemMenuOpenIndex=-1;
         public int ItemMenuOpenIndex{
             get{
-                return orignindex;
+                return itemMenuOpenIndex;
             }
             set{
-                orignindex=value;
+                itemMenuOpenIndex=value;
             }
         }
         /// <summary>
@@ -507,18 +507,18 @@ namespace VStart.UControl{//页签控件
                 // 0, so items are centred on 0 until Layout runs again.
                 Canvas.SetTop(tb,(pMain.ActualHeight-h)/2);
 
-                Image i2=null;
+                Image iconImage=null;
                 if(!string.IsNullOrEmpty(icon)){
-                    i2=new Image();
-                    i2.Height=IconSize;
-                    i2.Width=IconSize;
-                    i2.Name="Icon"+i.ToString();
-                    i2.Stretch=Stretch.Fill;
-                    i2.ToolTip=text;
-                    pMain.RegisterName(i2.Name,i2);
-                    pMain.Children.Add(i2);
-                    Canvas.SetLeft(i2,all+padding);
-                    Canvas.SetTop(i2,(pMain.ActualHeight-IconSize)/2);
+                    iconImage=new Image();
+                    iconImage.Height=IconSize;
+                    iconImage.Width=IconSize;
+                    iconImage.Name="Icon"+i.ToString();
+                    iconImage.Stretch=Stretch.Fill;
+                    iconImage.ToolTip=text;
+                    pMain.RegisterName(iconImage.Name,iconImage);
+                    pMain.Children.Add(iconImage);
+                    Canvas.SetLeft(iconImage,all+padding);
+                    Canvas.SetTop(iconImage,(pMain.ActualHeight-IconSize)/2);
 
 
                 }
@@ -531,27 +531,27 @@ namespace VStart.UControl{//页签控件
                 if(i==curindex){
                     tb.Foreground=new SolidColorBrush(Color.FromRgb(28,190,230));
                     border.Background=new SolidColorBrush(Color.FromArgb(38,0,0,0));
-                    if(i2!=null){
-                        i2.Source=Controller.IconHelper.GetPictureImage(My.AppPath("Icon\\Class\\"+icon+"_S.png"));
+                    if(iconImage!=null){
+                        iconImage.Source=Controller.IconHelper.GetPictureImage(My.AppPath("Icon\\Class\\"+icon+"_S.png"));
                     }
                 }
                 else
                 {
                     tb.Cursor=Cursors.Hand;
-                    tb.MouseEnter+=new MouseEventHandler(onEnterDg);
-                    tb.MouseLeave+=new MouseEventHandler(onLeaveDg);
+                    tb.MouseEnter+=new MouseEventHandler(onEnterTab);
+                    tb.MouseLeave+=new MouseEventHandler(onLeaveTab);
                     tb.MouseUp+=new MouseButtonEventHandler(onRelease);
                     // Alpha 1 keeps the unselected background almost invisible. It still makes the
                     // border hit-testable, so clicks and hovers anywhere in the tab's full width
                     // are caught, not only over the text.
                     border.Background=new SolidColorBrush(Color.FromArgb(1,255,255,255));
                     border.Cursor=Cursors.Hand;
-                    if(i2!=null){
-                        i2.Source=Controller.IconHelper.GetPictureImage(My.AppPath("Icon\\Class\\"+icon+".png"));
-                        i2.Cursor=Cursors.Hand;
+                    if(iconImage!=null){
+                        iconImage.Source=Controller.IconHelper.GetPictureImage(My.AppPath("Icon\\Class\\"+icon+".png"));
+                        iconImage.Cursor=Cursors.Hand;
                     }
-                    border.MouseEnter+=new MouseEventHandler(onEnterDg);
-                    border.MouseLeave+=new MouseEventHandler(onLeaveDg);
+                    border.MouseEnter+=new MouseEventHandler(onEnterTab);
+                    border.MouseLeave+=new MouseEventHandler(onLeaveTab);
                     border.MouseUp+=new MouseButtonEventHandler(onRelease);
                     border.MouseDown+=new MouseButtonEventHandler(tb_MouseDown);
                 }
@@ -642,7 +642,7 @@ namespace VStart.UControl{//页签控件
                     Point p1=e.GetPosition(bOut);
                     double x=p1.X-dragStart.X;
                     if(Math.Abs(x)>10){
-                        var border=(Border)pMain.FindName("TabBack"+(int)id);
+                        var border=(Border)pMain.FindName("TabBack"+id);
                         if(border!=null){
                             DragDrop.DoDragDrop(fe,new DataObject(typeof(Border),border),DragDropEffects.Move);
                         }
@@ -682,7 +682,7 @@ namespace VStart.UControl{//页签控件
         private void bOut_DragEnter(object sender, DragEventArgs e) {
             var src=e.Data.GetData(typeof(Border));
             // This handles data dragged in from outside, which carries no Border. Hovering it over
-            // a tab starts iMatch, so the tab under the pointer becomes selected after 600 ms.
+            // a tab starts hoverSelectTimer, so the tab under the pointer becomes selected after 600 ms.
             // Elements whose Tag is not an int are ignored by the empty catch.
             if(src==null){
                 try{
@@ -697,7 +697,7 @@ namespace VStart.UControl{//页签控件
                     }
                     if(i >= 0) {
                         hoverIndex=i;
-                        iMatch.Start();
+                        hoverSelectTimer.Start();
 
                     }
                 }
@@ -717,10 +717,10 @@ namespace VStart.UControl{//页签控件
                 }
             }
             hoverIndex=-1;
-            iMatch.Stop();
+            hoverSelectTimer.Stop();
         }
         private void bOut_Drop(object sender, DragEventArgs e) {
-            iMatch.Stop();
+            hoverSelectTimer.Stop();
             var src=e.Data.GetData(typeof(Border));
             if(src!=null && src is Border){
                 var source=(Border)src;
@@ -760,17 +760,17 @@ namespace VStart.UControl{//页签控件
                 }
             }
         }
-        private void ListBox_KeyDown(object sender, KeyEventArgs e){
+        private void tbEdit_KeyDown(object sender, KeyEventArgs e){
             // Escape and Enter close the editor themselves. LostFocus is unhooked first, so the
             // focus loss that hiding the editor raises commits nothing afterwards.
             if(e.Key==Key.Escape){
                 e.Handled=true;
-                tbEdit.LostFocus-=new RoutedEventHandler(ListBox2_LostFocus);
+                tbEdit.LostFocus-=new RoutedEventHandler(tbEdit_LostFocus);
                 CancelEdit();
             }
             if(e.Key==Key.Return){
                 e.Handled=true;
-                tbEdit.LostFocus-=new RoutedEventHandler(ListBox2_LostFocus);
+                tbEdit.LostFocus-=new RoutedEventHandler(tbEdit_LostFocus);
                 OkEdit();
             }
         }
@@ -799,7 +799,7 @@ namespace VStart.UControl{//页签控件
         /// Losing focus commits the edit the same way Enter does. StartEdit hooks this again each
         /// time, after Escape or Enter unhooked it.
         /// </summary>
-        private void ListBox2_LostFocus(object sender, RoutedEventArgs e){
+        private void tbEdit_LostFocus(object sender, RoutedEventArgs e){
             OkEdit();
         }
         public void StartEdit(int Index){
@@ -814,10 +814,10 @@ namespace VStart.UControl{//页签控件
             tbEdit.Tag=tb.Tag;
             // Removing the handlers before adding them keeps one subscription each, no matter how
             // many times editing starts.
-            tbEdit.LostFocus-=new RoutedEventHandler(ListBox2_LostFocus);
-            tbEdit.KeyDown-=new KeyEventHandler(ListBox_KeyDown);
-            tbEdit.LostFocus+=new RoutedEventHandler(ListBox2_LostFocus);
-            tbEdit.KeyDown+=new KeyEventHandler(ListBox_KeyDown);
+            tbEdit.LostFocus-=new RoutedEventHandler(tbEdit_LostFocus);
+            tbEdit.KeyDown-=new KeyEventHandler(tbEdit_KeyDown);
+            tbEdit.LostFocus+=new RoutedEventHandler(tbEdit_LostFocus);
+            tbEdit.KeyDown+=new KeyEventHandler(tbEdit_KeyDown);
             tbEdit.Visibility=System.Windows.Visibility.Visible;
             tbEdit.Focus();
             tbEdit.SelectionStart=0;
@@ -833,14 +833,14 @@ namespace VStart.UControl{//页签控件
             if(this.curindex>=0){
                 // Scrolling happens only when the content is wider than the control. Otherwise the
                 // strip is reset to offset 0.
-                bool fit=this.fw>this.ActualWidth;//全部的宽度大于当前的宽度意味着要滚动
-                if(fit){
-                    var rs2=(Border)pMain.FindName("TabBack"+((int)this.curindex).ToString());
-                    var l=Canvas.GetLeft(rs2);
+                bool overflow=this.fw>this.ActualWidth;//全部的宽度大于当前的宽度意味着要滚动
+                if(overflow){
+                    var tabBack=(Border)pMain.FindName("TabBack"+this.curindex.ToString());
+                    var l=Canvas.GetLeft(tabBack);
                     // The selected tab's right edge is kept at least 20 pixels inside the right
                     // side, so it clears the right arrow.
-                    if(l+rs2.Width+pMain.Margin.Left>this.ActualWidth-20){
-                        this.pMain.Margin=new Thickness(this.ActualWidth-l-rs2.Width-20,0,0,0);
+                    if(l+tabBack.Width+pMain.Margin.Left>this.ActualWidth-20){
+                        this.pMain.Margin=new Thickness(this.ActualWidth-l-tabBack.Width-20,0,0,0);
                     }
                     // The left edge check runs second, so the 20-pixel left margin wins when a tab
                     // is wider than the visible area.
@@ -855,24 +855,24 @@ namespace VStart.UControl{//页签控件
                 }
             }
         }
-        private void onLeaveDg(object sender, MouseEventArgs e){
+        private void onLeaveTab(object sender, MouseEventArgs e){
             var f=(FrameworkElement)sender;
             int i=(int)f.Tag;
             if(i!=curindex){
-                var rs1=this.pMain.FindName("TabBack"+((int)i).ToString()) as Border;
-                if(rs1!=null){
-                    rs1.Background=new SolidColorBrush(Color.FromArgb(1,255,255,255));
+                var tabBack=this.pMain.FindName("TabBack"+i.ToString()) as Border;
+                if(tabBack!=null){
+                    tabBack.Background=new SolidColorBrush(Color.FromArgb(1,255,255,255));
                 }
             }
         }
-        private void onEnterDg(object sender, MouseEventArgs e){
+        private void onEnterTab(object sender, MouseEventArgs e){
             var f=(FrameworkElement)sender;
             int i=(int)f.Tag;
             // The selected tab keeps its own background, so hover highlighting skips it.
             if(i!=curindex){
-                var rs1=this.pMain.FindName("TabBack"+((int)i).ToString()) as Border;
-                if(rs1!=null){
-                    rs1.Background=new SolidColorBrush(Color.FromArgb(38,255,255,255));
+                var tabBack=this.pMain.FindName("TabBack"+i.ToString()) as Border;
+                if(tabBack!=null){
+                    tabBack.Background=new SolidColorBrush(Color.FromArgb(38,255,255,255));
                 }
             }
         }
@@ -886,10 +886,10 @@ namespace VStart.UControl{//页签控件
             // The arrows show only while the content overflows. Their images switch to the "_down"
             // variants at the scroll limits: the left arrow once the margin reaches 20, and the
             // right arrow once the end of the content is in view.
-            bool fit=this.fw>this.ActualWidth;//全部的宽度大于当前的宽度意味着要滚动
-            iLeft.Visibility=fit?System.Windows.Visibility.Visible:System.Windows.Visibility.Hidden;
-            iRight.Visibility=fit?System.Windows.Visibility.Visible:System.Windows.Visibility.Hidden;
-            if(fit){
+            bool overflow=this.fw>this.ActualWidth;//全部的宽度大于当前的宽度意味着要滚动
+            iLeft.Visibility=overflow?System.Windows.Visibility.Visible:System.Windows.Visibility.Hidden;
+            iRight.Visibility=overflow?System.Windows.Visibility.Visible:System.Windows.Visibility.Hidden;
+            if(overflow){
                 iLeft.ImageUrl=pMain.Margin.Left<20?"left":"left_down";
                 iRight.ImageUrl=this.ActualWidth-pMain.Margin.Left+20<this.fw?"right":"right_down";
             }
@@ -899,10 +899,10 @@ namespace VStart.UControl{//页签控件
             }
         }
         private void iLeft_MouseDown(object sender, MouseButtonEventArgs e){
-            // The first press scrolls 30 pixels at once. ict_CO then waits 500 ms before repeating
+            // The first press scrolls 30 pixels at once. leftScrollTimer then waits 500 ms before repeating
             // every 20 ms while the button is held.
-            ict_CO.Interval=new TimeSpan(0,0,0,0,500);
-            ict_CO.Start();
+            leftScrollTimer.Interval=new TimeSpan(0,0,0,0,500);
+            leftScrollTimer.Start();
             LeftFunc();
         }
         private void LeftFunc(){
@@ -911,25 +911,25 @@ namespace VStart.UControl{//页签控件
             // The timer stops once this limit is reached.
             if(left>20){
                 left=20;
-                ict_CO.Stop();
+                leftScrollTimer.Stop();
             }
             this.pMain.Margin=new Thickness(left,0,0,0);
             ContentChanged();
         }
-        private void ict_CO_Tick(object sender, EventArgs e){
-            ict_CO.Interval=new TimeSpan(0,0,0,0,20);
+        private void leftScrollTimer_Tick(object sender, EventArgs e){
+            leftScrollTimer.Interval=new TimeSpan(0,0,0,0,20);
             LeftFunc();
         }
         private void iLeft_MouseUp(object sender, MouseButtonEventArgs e){
             e.Handled=true;
-            ict_CO.Stop();
+            leftScrollTimer.Stop();
         }
         private void iLeft_MouseLeave(object sender, MouseEventArgs e){
-            ict_CO.Stop();
+            leftScrollTimer.Stop();
         }
         private void iRight_MouseDown(object sender, MouseButtonEventArgs e){
-            ict_CO2.Interval=new TimeSpan(0,0,0,0,500);
-            ict_CO2.Start();
+            rightScrollTimer.Interval=new TimeSpan(0,0,0,0,500);
+            rightScrollTimer.Start();
             RightFunc();
         }
         private void RightFunc(){
@@ -938,27 +938,27 @@ namespace VStart.UControl{//页签控件
             // inside the right edge. For ActualWidth 300 and fw 500, the margin stops at -220.
             if(this.ActualWidth-left+20>fw){
                 left=this.ActualWidth-fw-20;
-                ict_CO2.Stop();
+                rightScrollTimer.Stop();
             }
             this.pMain.Margin=new Thickness(left,0,0,0);
             ContentChanged();
         }
-        private void ict_CO2_Tick(object sender, EventArgs e){
-            ict_CO2.Interval=new TimeSpan(0,0,0,0,20);
+        private void rightScrollTimer_Tick(object sender, EventArgs e){
+            rightScrollTimer.Interval=new TimeSpan(0,0,0,0,20);
             RightFunc();
         }
         private void iRight_MouseUp(object sender, MouseButtonEventArgs e){
             e.Handled=true;
-            ict_CO2.Stop();
+            rightScrollTimer.Stop();
         }
         private void iRight_MouseLeave(object sender, MouseEventArgs e){
-            ict_CO2.Stop();
+            rightScrollTimer.Stop();
         }
         /// <summary>
         /// This runs every 600 ms while something is dragged over a tab. Assigning SelectedIndex
         /// raises TabClick, so the hovered tab's content is shown while the drag continues.
         /// </summary>
-        private void IMatch_Tick(object sender, EventArgs e){
+        private void hoverSelectTimer_Tick(object sender, EventArgs e){
             if(hoverIndex>=0 && this.SelectedIndex!=hoverIndex){
                 SelectedIndex=hoverIndex;
             }
@@ -967,29 +967,29 @@ namespace VStart.UControl{//页签控件
         /// Dragging over an arrow scrolls the strip with the same delay and repeat as pressing it.
         /// </summary>
         private void iLeft_DragEnter(object sender, DragEventArgs e) {
-            ict_CO.Interval=new TimeSpan(0,0,0,0,500);
-            ict_CO.Start();
+            leftScrollTimer.Interval=new TimeSpan(0,0,0,0,500);
+            leftScrollTimer.Start();
 
         }
         private void iLeft_DragLeave(object sender, DragEventArgs e) {
-            ict_CO.Stop();
+            leftScrollTimer.Stop();
         }
         private void iLeft_Drop(object sender, DragEventArgs e) {
-            ict_CO.Stop();
+            leftScrollTimer.Stop();
         }
         private void iRight_DragEnter(object sender, DragEventArgs e) {
-            ict_CO2.Interval=new TimeSpan(0,0,0,0,500);
-            ict_CO2.Start();
+            rightScrollTimer.Interval=new TimeSpan(0,0,0,0,500);
+            rightScrollTimer.Start();
         }
         private void iRight_DragLeave(object sender, DragEventArgs e) {
-            ict_CO2.Stop();
+            rightScrollTimer.Stop();
         }
         private void iRight_Drop(object sender, DragEventArgs e) {
-            ict_CO2.Stop();
+            rightScrollTimer.Stop();
         }
-        private DispatcherTimer ict_CO;
-        private DispatcherTimer ict_CO2;
-        private DispatcherTimer iMatch;
+        private DispatcherTimer leftScrollTimer;
+        private DispatcherTimer rightScrollTimer;
+        private DispatcherTimer hoverSelectTimer;
         #endregion
     }
 }
