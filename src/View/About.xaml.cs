@@ -24,12 +24,12 @@ namespace VStart.View {
             Close();
         }
         //button ok
-        private void btOK_Click(object a, RoutedEventArgs b) {
+        private void btOK_Click(object sender, RoutedEventArgs e) {
             Close();
         }
-        private void lbHome_MouseDown(object a, MouseButtonEventArgs b) {
+        private void lbHome_MouseDown(object sender, MouseButtonEventArgs e) {
             // Only the left button opens the home page; the window closes after it is opened.
-            if (b.ChangedButton == MouseButton.Left) {
+            if (e.ChangedButton == MouseButton.Left) {
                 ShellHelper.Open(My.HomeUrl);
                 Close();
             }

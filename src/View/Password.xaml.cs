@@ -34,7 +34,7 @@ namespace VStart.View {
             Close();
         }
         //button ok
-        private void btOK_Click(object a, RoutedEventArgs b) {
+        private void btOK_Click(object sender, RoutedEventArgs e) {
             // When the password is shown, the text box holds the live value, so copy it back
             // before reading the password box.
             if (tbMain.Visibility == Visibility.Visible) {
@@ -51,27 +51,27 @@ namespace VStart.View {
             DialogResult = true;
             Close();
         }
-        private void cbShowPassword_Unchecked(object a, RoutedEventArgs b) {
+        private void cbShowPassword_Unchecked(object sender, RoutedEventArgs e) {
             pbMain.Visibility = Visibility.Visible;
             tbMain.Visibility = Visibility.Hidden;
             pbMain.Password = tbMain.Text;
             pbMain.Focus();
         }
-        private void cbShowPassword_Checked(object a, RoutedEventArgs b) {
+        private void cbShowPassword_Checked(object sender, RoutedEventArgs e) {
             tbMain.Visibility = Visibility.Visible;
             pbMain.Visibility = Visibility.Hidden;
             tbMain.Text = pbMain.Password;
             tbMain.SelectionStart = tbMain.Text.Length;
             tbMain.Focus();
         }
-        private void pbMain_PasswordChanged(object a, RoutedEventArgs b) {
+        private void pbMain_PasswordChanged(object sender, RoutedEventArgs e) {
         }
         /// <summary>
         /// Refuses paste into the password box, so the password has to be typed.
         /// </summary>
-        private void CommandBinding_CanExecute(object a, CanExecuteRoutedEventArgs b) {
-            b.CanExecute = false;
-            b.Handled = true;
+        private void CommandBinding_CanExecute(object sender, CanExecuteRoutedEventArgs e) {
+            e.CanExecute = false;
+            e.Handled = true;
         }
     }
 }

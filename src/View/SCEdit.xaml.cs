@@ -63,7 +63,7 @@ namespace VStart.View {
             Close();
         }
         //button ok
-        private void btOK_Click(object a, RoutedEventArgs b) {
+        private void btOK_Click(object sender, RoutedEventArgs e) {
             // Name, target and icon must pass validation. The hotkey is only checked when
             // ReqHotKey made it required.
             if (Validation.GetHasError(tbName) || Validation.GetHasError(tbUrl) || Validation.GetHasError(tbIcon) || NeedHotKey == true && Validation.GetHasError(tbHotkey)) {
@@ -136,7 +136,7 @@ namespace VStart.View {
             }
         }
         //show ico
-        private void tbIcon_TextChanged(object a, TextChangedEventArgs b) {
+        private void tbIcon_TextChanged(object sender, TextChangedEventArgs e) {
             ShowIcon();
         }
         private void ShowIcon() {
