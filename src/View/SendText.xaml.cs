@@ -37,14 +37,14 @@ namespace VStart.View
             this.xfMain.Title = My.Res("SCEdit.SendText");
             this.Topmost = Config.AlwaysTop == 1;
             this.tbMain.Focus();
-            OPenEdit();
+            OpenEdit();
         }
 
         /// <summary>
         /// Turns a stored "+"-prefixed, encoded value back into editable text: "{X}" for a button
         /// key becomes "#X#" and "{+}" becomes "+". Any failure leaves the editor empty.
         /// </summary>
-        void OPenEdit()
+        void OpenEdit()
         {
             try
             {
@@ -90,7 +90,7 @@ namespace VStart.View
         }
 
         /// <summary>
-        /// Inverse of OPenEdit: "#ENTER#" becomes "{ENTER}", "a+b" becomes "a{+}b" and a literal
+        /// Inverse of OpenEdit: "#ENTER#" becomes "{ENTER}", "a+b" becomes "a{+}b" and a literal
         /// "{" becomes "{{}".
         /// </summary>
         private void btOK_Click(object sender, RoutedEventArgs e)
@@ -115,7 +115,7 @@ namespace VStart.View
             txt = txt.Replace("△VERYVS1△", "{{}");
             txt = txt.Replace("△VERYVS2△", "{}}");
 
-            // The "+" prefix is what OPenEdit checks before decoding, so the saved value can be
+            // The "+" prefix is what OpenEdit checks before decoding, so the saved value can be
             // opened again.
             txt = "+" + Encrypt.EnCode2(txt);
             Shortcut s = new Shortcut();
