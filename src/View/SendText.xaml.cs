@@ -61,17 +61,17 @@ namespace VStart.View
 
                 foreach (UIElement uie in this.gKeys.Children)
                 {
-                    Button XK = (Button)uie;
-                    string key = XK.Content.ToString().ToUpper();
+                    Button btKey = (Button)uie;
+                    string key = btKey.Content.ToString().ToUpper();
                     // Only the button captions, upper-cased, are recognised; other brace sequences
                     // stay as they are.
                     txt = txt.Replace("{" + key + "}", "#" + key + "#");
                 }
 
-                string[] s1 = (_keys).Split(',');
-                for (int i = 0; i < s1.Length; i++)
+                string[] chars = (_keys).Split(',');
+                for (int i = 0; i < chars.Length; i++)
                 {
-                    txt = txt.Replace("{" + s1[i] + "}", s1[i]);
+                    txt = txt.Replace("{" + chars[i] + "}", chars[i]);
                 }
 
                 txt = txt.Replace("△VERYVS1△", "{");
@@ -100,15 +100,15 @@ namespace VStart.View
             // otherwise those new braces would be escaped too.
             txt = txt.Replace("{", "△VERYVS1△");
             txt = txt.Replace("}", "△VERYVS2△");
-            string[] s1 = (_keys).Split(',');
-            for (int i = 0; i < s1.Length; i++)
+            string[] chars = (_keys).Split(',');
+            for (int i = 0; i < chars.Length; i++)
             {
-                txt = txt.Replace(s1[i], "{" + s1[i] + "}");
+                txt = txt.Replace(chars[i], "{" + chars[i] + "}");
             }
             foreach (UIElement uie in this.gKeys.Children)
             {
-                Button XK = (Button)uie;
-                string key = XK.Content.ToString().ToUpper();
+                Button btKey = (Button)uie;
+                string key = btKey.Content.ToString().ToUpper();
                 txt = txt.Replace("#" + key + "#", "{" + key + "}");
             }
 
