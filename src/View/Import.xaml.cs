@@ -79,35 +79,35 @@ namespace VStart.View
         {
             RootList = new List<XTreeNode>();
 
-            DirectoryInfo dirStartup = new DirectoryInfo( SystemHelper.GetSystemPath( 25 ) );
-            DirectoryInfo dirFileDesktop = new DirectoryInfo( SystemHelper.GetSystemPath( 0 ) );
-            DirectoryInfo dirStartupDefault = new DirectoryInfo( SystemHelper.GetSystemPath( 23 ) );
-            DirectoryInfo dirFileDesktopDefault = new DirectoryInfo( SystemHelper.GetSystemPath( 2 ) );
+            DirectoryInfo dirDesktopGlobal = new DirectoryInfo( SystemHelper.GetSystemPath( 25 ) );
+            DirectoryInfo dirDesktop = new DirectoryInfo( SystemHelper.GetSystemPath( 0 ) );
+            DirectoryInfo dirProgramsGlobal = new DirectoryInfo( SystemHelper.GetSystemPath( 23 ) );
+            DirectoryInfo dirPrograms = new DirectoryInfo( SystemHelper.GetSystemPath( 2 ) );
 
             XTreeNode xnDesktop = new XTreeNode( true, My.Image( "dir" ), My.Res( "Import.Desk" ), My.Res( "Import.Desk" ), null );
             RootList.Add( xnDesktop );
 
-            XTreeNode xnDesktopDefault = new XTreeNode( false, My.Image( "dir" ), My.Res( "Import.StartMenu" ), My.Res( "Import.StartMenu" ), null );
-            RootList.Add( xnDesktopDefault );
+            XTreeNode xnStartMenu = new XTreeNode( false, My.Image( "dir" ), My.Res( "Import.StartMenu" ), My.Res( "Import.StartMenu" ), null );
+            RootList.Add( xnStartMenu );
 
             try {
                 // Desktop
                 iFileCount = 0;
-                SearchDirectories( dirStartup, xnDesktop );
-                SearchDirectories( dirFileDesktop, xnDesktop );
+                SearchDirectories( dirDesktopGlobal, xnDesktop );
+                SearchDirectories( dirDesktop, xnDesktop );
 
                 // Startedmenu
                 iFileCount = 0;
-                SearchDirectories( dirStartupDefault, xnDesktopDefault );
-                SearchDirectories( dirFileDesktopDefault, xnDesktopDefault );
+                SearchDirectories( dirProgramsGlobal, xnStartMenu );
+                SearchDirectories( dirPrograms, xnStartMenu );
 
                 // An error in any step skips the remaining steps, but the roots keep whatever was
                 // found so far.
                 xnDesktop.RemoveSimpleParent();
-                xnDesktopDefault.RemoveSimpleParent();
+                xnStartMenu.RemoveSimpleParent();
 
                 xnDesktop.SortedChild();
-                xnDesktopDefault.SortedChild();
+                xnStartMenu.SortedChild();
             } catch ( Exception ex ) {
                 Log.Error( ex.ToString() );
             }
@@ -202,13 +202,13 @@ namespace VStart.View
         private void btOK_Click( object sender, RoutedEventArgs e )
         {
             try {
-                List<XTreeNode> iRoot = (List<XTreeNode>)this.tvMain.ItemsSource;
-                XTreeNode xnDesktop = iRoot[ 0 ];
-                XTreeNode xnDesktopDefault = iRoot[ 1 ];
+                List<XTreeNode> roots = (List<XTreeNode>)this.tvMain.ItemsSource;
+                XTreeNode xnDesktop = roots[ 0 ];
+                XTreeNode xnStartMenu = roots[ 1 ];
 
                 // IsChecked may be null for a partly checked root; only an explicit false on both
                 // roots counts as nothing selected.
-                if ( xnDesktop.IsChecked == false && xnDesktopDefault.IsChecked == false ) {
+                if ( xnDesktop.IsChecked == false && xnStartMenu.IsChecked == false ) {
                     Msgbox.Info( My.Res( "Import.PSelect" ) );
                     return;
                 }
@@ -218,7 +218,7 @@ namespace VStart.View
                 Shortcut nshortcut = new Shortcut();
                 nshortcut.Root = MainForm.GetSCDataRoot();
                 XTreeNodeToSCData( xnDesktop, nshortcut, bFolderOrange );
-                XTreeNodeToSCData( xnDesktopDefault, nshortcut, bFolderOrange );
+                XTreeNodeToSCData( xnStartMenu, nshortcut, bFolderOrange );
 
                 MainForm.AddShortcuts( nshortcut );
             } catch ( Exception ex ) {
