@@ -213,12 +213,12 @@ namespace VStart.View
                     return;
                 }
 
-                bool bFolderOrange = this.cbDir.IsChecked ?? false;
+                bool bKeepFolders = this.cbDir.IsChecked ?? false;
 
                 Shortcut nshortcut = new Shortcut();
                 nshortcut.Root = MainForm.GetSCDataRoot();
-                XTreeNodeToSCData( xnDesktop, nshortcut, bFolderOrange );
-                XTreeNodeToSCData( xnStartMenu, nshortcut, bFolderOrange );
+                XTreeNodeToSCData( xnDesktop, nshortcut, bKeepFolders );
+                XTreeNodeToSCData( xnStartMenu, nshortcut, bKeepFolders );
 
                 MainForm.AddShortcuts( nshortcut );
             } catch ( Exception ex ) {
@@ -230,9 +230,9 @@ namespace VStart.View
 
         /// <summary>
         /// Copies checked nodes into sc. A node with no children is a file, and its ToolTip holds
-        /// the .lnk path. With bFolderOrange false, folder contents are flattened into sc.
+        /// the .lnk path. With bKeepFolders false, folder contents are flattened into sc.
         /// </summary>
-        private void XTreeNodeToSCData( XTreeNode xnNode, Shortcut sc, bool bFolderOrange )
+        private void XTreeNodeToSCData( XTreeNode xnNode, Shortcut sc, bool bKeepFolders )
         {
             Shortcut nsc;
             foreach ( XTreeNode xnChild in xnNode.Children ) {
@@ -244,14 +244,14 @@ namespace VStart.View
                         nsc = ShellLinkHelper.GetShellLinkInfo( xnChild.ToolTip );
                         sc.Add( nsc );
                     } else {
-                        if ( bFolderOrange ) {
+                        if ( bKeepFolders ) {
                             // Keep the folder structure
                             nsc = new Shortcut( xnChild.Name, "", "" );
                             nsc.IsFolder = true;
                             sc.Add( nsc );
-                            XTreeNodeToSCData( xnChild, nsc, bFolderOrange );
+                            XTreeNodeToSCData( xnChild, nsc, bKeepFolders );
                         } else {
-                            XTreeNodeToSCData( xnChild, sc, bFolderOrange );
+                            XTreeNodeToSCData( xnChild, sc, bKeepFolders );
                         }
                     }
                 }
