@@ -47,14 +47,14 @@ namespace VStart.View
                 gStep1.Visibility = Visibility.Collapsed;
                 gStep2.Visibility = Visibility.Visible;
 
-                string aa = VStartHelper.GetDefPathOf5X();
-                if (string.IsNullOrEmpty(aa)==false)
+                string path5X = VStartHelper.GetDefPathOf5X();
+                if (string.IsNullOrEmpty(path5X)==false)
                 {
                     if (Msgbox.Confirm(My.Res("Import5X.Find"))==true )
                     { 
                         this.Close();
-                        Import5X i = new Import5X(_ParentForm);
-                        i.ShowDialog();
+                        Import5X import5XForm = new Import5X(_ParentForm);
+                        import5XForm.ShowDialog();
                     }  
                 }
             }
@@ -70,24 +70,24 @@ namespace VStart.View
         { 
             try
             {
-                Hashtable t = new Hashtable();
+                Hashtable done = new Hashtable();
                 Shortcut result = new Shortcut();
 
                 //第一项导入       
                 if (this.cbImport1.IsChecked==true)
                 {   
-                    DirectoryInfo desktop2 = new DirectoryInfo(SystemHelper.GetSystemPath(SystemHelper.PathType.DesktopGlobal));
-                    DirectoryInfo desktope = new DirectoryInfo(SystemHelper.GetSystemPath(SystemHelper.PathType.Desktop));
-                    AddLnkToShortcut(desktop2, result, t);
-                    AddLnkToShortcut(desktope, result, t);
+                    DirectoryInfo desktopGlobal = new DirectoryInfo(SystemHelper.GetSystemPath(SystemHelper.PathType.DesktopGlobal));
+                    DirectoryInfo desktop = new DirectoryInfo(SystemHelper.GetSystemPath(SystemHelper.PathType.Desktop));
+                    AddLnkToShortcut(desktopGlobal, result, done);
+                    AddLnkToShortcut(desktop, result, done);
                 }
                 //第二项导入
                 if (this.cbImport2.IsChecked==true)
                 { 
-                    DirectoryInfo startMenu2 = new DirectoryInfo(SystemHelper.GetSystemPath(SystemHelper.PathType.StartMenuGlobal));
+                    DirectoryInfo startMenuGlobal = new DirectoryInfo(SystemHelper.GetSystemPath(SystemHelper.PathType.StartMenuGlobal));
                     DirectoryInfo startMenu = new DirectoryInfo(SystemHelper.GetSystemPath(SystemHelper.PathType.StartMenu));
-                    AddLnkToShortcut(startMenu2, result, t);
-                    AddLnkToShortcut(startMenu, result, t); 
+                    AddLnkToShortcut(startMenuGlobal, result, done);
+                    AddLnkToShortcut(startMenu, result, done); 
                 } 
                 if (result.Count>0)
                 {
@@ -117,42 +117,42 @@ namespace VStart.View
                 }
             }
 
-            string s, ss, ss1, s2,s3;
-            Shortcut xx;
+            string lnkFile, url, exeName, name,lowerName;
+            Shortcut shortcut;
             foreach (FileInfo f in root.GetFiles())
             {
                 if (f.Extension.ToLower().Equals(".lnk"))
                 {
-                    s = f.FullName;
-                    ss = ShellLinkHelper.GetShellLinkUrl(s);
+                    lnkFile = f.FullName;
+                    url = ShellLinkHelper.GetShellLinkUrl(lnkFile);
 
-                    if (done.ContainsKey(ss) == false)
+                    if (done.ContainsKey(url) == false)
                     {
-                        done.Add(ss, ss);
-                        if (ss.ToLower().Contains(":\\windows\\")==false)
+                        done.Add(url, url);
+                        if (url.ToLower().Contains(":\\windows\\")==false)
                         {
-                            if (Path.GetExtension(ss).ToLower().Equals(".exe"))
+                            if (Path.GetExtension(url).ToLower().Equals(".exe"))
                             {
-                                ss1 = Path.GetFileNameWithoutExtension(ss).ToLower();
-                                if (ss1.Contains("uninst")==false)
+                                exeName = Path.GetFileNameWithoutExtension(url).ToLower();
+                                if (exeName.Contains("uninst")==false)
                                 {
-                                    if (ss1.Length<5 ||  ss1.Substring(0,5).Equals("unins")==false)
+                                    if (exeName.Length<5 ||  exeName.Substring(0,5).Equals("unins")==false)
                                     {
-                                        s2 = Path.GetFileNameWithoutExtension(s);
-                                        s3 = s2.ToLower();
+                                        name = Path.GetFileNameWithoutExtension(lnkFile);
+                                        lowerName = name.ToLower();
                                         if ( 
-                                            s3.Contains("卸载")==false &&
-                                            s3.Contains("uninstall")==false &&
+                                            lowerName.Contains("卸载")==false &&
+                                            lowerName.Contains("uninstall")==false &&
 
-                                            s3.Contains("帮助")==false &&
-                                            s3.Contains("help")==false &&
-                                            s3.Contains("about")==false &&
-                                            s3.Contains("关于")==false
+                                            lowerName.Contains("帮助")==false &&
+                                            lowerName.Contains("help")==false &&
+                                            lowerName.Contains("about")==false &&
+                                            lowerName.Contains("关于")==false
                                             )
                                         {
-                                            xx = new Shortcut(s2,s,s);
-                                            xx.Root=_ParentForm.GetSCDataRoot();
-                                            list.Add(xx);
+                                            shortcut = new Shortcut(name,lnkFile,lnkFile);
+                                            shortcut.Root=_ParentForm.GetSCDataRoot();
+                                            list.Add(shortcut);
                                         }
                                     }
                                 }
