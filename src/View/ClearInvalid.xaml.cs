@@ -126,28 +126,28 @@ namespace VStart.View
 
         void LoadData(Shortcut shortcut, XTreeNode node)
         {
-            foreach (var shortcut1 in shortcut)
+            foreach (var child in shortcut)
             {
-                if (shortcut1.IsFolder)
+                if (child.IsFolder)
                 {
-                    var treeview = new XTreeNode(
-                        node.IsChecked, My.Image("dir"), shortcut1.Name, shortcut1.Name, node);
-                    LoadData(shortcut1, treeview);
-                    if (treeview.Children.Count > 0)
+                    var folderNode = new XTreeNode(
+                        node.IsChecked, My.Image("dir"), child.Name, child.Name, node);
+                    LoadData(child, folderNode);
+                    if (folderNode.Children.Count > 0)
                     {
-                        SetCount(treeview);
-                        node.Children.Add(treeview);
+                        SetCount(folderNode);
+                        node.Children.Add(folderNode);
                     }
                 }
                 else
                 {
-                    if (ShellHelper.IsInvalid(shortcut1.Url))
+                    if (ShellHelper.IsInvalid(child.Url))
                     {
-                        var treeview1 = new XTreeNode(
-                                      node.IsChecked, My.Image("invalid"), shortcut1.Name, shortcut1.Url, node);
+                        var leafNode = new XTreeNode(
+                                      node.IsChecked, My.Image("invalid"), child.Name, child.Url, node);
                         // The leaf keeps its Shortcut so Delete can find the ID.
-                        treeview1.Tag = shortcut1;
-                        node.Children.Add(treeview1);
+                        leafNode.Tag = child;
+                        node.Children.Add(leafNode);
                     }
                 }
             }
@@ -162,9 +162,9 @@ namespace VStart.View
             try
             {
                 List<XTreeNode> roots = (List<XTreeNode>)tvMain.ItemsSource;
-                var n = roots[0];
+                var rootNode = roots[0];
                 // Null (partial) passes this check. Only a fully unchecked tree is rejected.
-                if (n.IsChecked == false)
+                if (rootNode.IsChecked == false)
                 {
                     Msgbox.Info(My.Res("ClearInvalid.PSelect"));
                     return;
@@ -173,7 +173,7 @@ namespace VStart.View
                 {
                     return;
                 }
-                Delete(n.Children);
+                Delete(rootNode.Children);
             }
             catch (Exception ex)
             {
