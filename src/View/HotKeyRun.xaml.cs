@@ -43,7 +43,7 @@ namespace VStart.View
         {
             this.lstMain.Clear();
             foreach (var sc in this._shortcuts) {
-                var item = this.lstMain.AddItem(sc.Name, sc, (ContextMenu)null, false);
+                var item = this.lstMain.AddItem(sc.Name, sc, null, false);
                 item.Tag = sc;
             }
 

@@ -110,10 +110,9 @@ namespace VStart.View {
         private void btSysFun_Click(object sender, RoutedEventArgs e) {
             AddFunc af = new AddFunc();
             if (af.ShowDialog() == true) {
-                object oSc = af.DataContext;
                 // The dialog returns its shortcut through DataContext; the cast assumes it is
                 // always a Shortcut.
-                Shortcut sc = (Shortcut)oSc;
+                Shortcut sc = (Shortcut)af.DataContext;
                 tbName.Text = sc.Name;
                 tbUrl.Text = sc.Url;
                 tbIcon.Text = sc.Icon;
@@ -126,8 +125,7 @@ namespace VStart.View {
             // The current target is passed in so the send-key dialog starts from it.
             SendText f = new SendText(tbUrl.Text);
             if (f.ShowDialog() == true) {
-                object oSc = f.DataContext;
-                Shortcut sc = (Shortcut)oSc;
+                Shortcut sc = (Shortcut)f.DataContext;
                 tbName.Text = sc.Name;
                 tbUrl.Text = sc.Url;
                 tbIcon.Text = sc.Icon;
