@@ -144,9 +144,9 @@ namespace VStart.View
 
                 // Button sits in the cell, the cell in the row; removing the row avoids a full
                 // reload.
-                WrapPanel wp1 = imgDelete.Parent as WrapPanel;
-                WrapPanel wp2 = wp1.Parent as WrapPanel;
-                this.wpMain.Children.Remove(wp2);
+                WrapPanel cell = imgDelete.Parent as WrapPanel;
+                WrapPanel row = cell.Parent as WrapPanel;
+                this.wpMain.Children.Remove(row);
             }
         }
 
