@@ -55,13 +55,13 @@ namespace VStart.View
                 }
                 else
                 {
-                    string[] temp = _UpdateText.Split('|');
-                    string lastestVer = temp[0];
+                    string[] parts = _UpdateText.Split('|');
+                    string latestVer = parts[0];
 
-                    if (My.HaveNewVer(lastestVer))
+                    if (My.HaveNewVer(latestVer))
                     {
-                        this.lbInfo.Text = My.Res("Update.HaveNew") + lastestVer;
-                        this.tbInfo.Text = temp[1];
+                        this.lbInfo.Text = My.Res("Update.HaveNew") + latestVer;
+                        this.tbInfo.Text = parts[1];
                         btOK.Visibility = System.Windows.Visibility.Visible;
                     }
                     else
