@@ -33,13 +33,13 @@ namespace VStart.View
 
             this.tabMain.Items.Clear();
 
-            TabItem c;
+            TabItem tab;
             foreach (Shortcut s in _DataList)
             { 
-                c = new TabItem();
-                c.Header = s.Name;
-                c.Tag = s;  
-                this.tabMain.Items.Add(c);
+                tab = new TabItem();
+                tab.Header = s.Name;
+                tab.Tag = s;  
+                this.tabMain.Items.Add(tab);
             }
 
             if (this.tabMain.Items.Count > 0) 
@@ -56,12 +56,12 @@ namespace VStart.View
         private void tabMain_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         { 
             TabItem ti = (TabItem)e.AddedItems[0];
-            Shortcut h = (Shortcut)ti.Tag;
+            Shortcut group = (Shortcut)ti.Tag;
 
             lstMain.Clear();
 
             XListItem item;
-            foreach (Shortcut s in h)
+            foreach (Shortcut s in group)
             { 
                 item = lstMain.AddItem(s.Name, s, null, false); 
                 item.Tag = s;
@@ -77,32 +77,32 @@ namespace VStart.View
         //选择某个功能
         private void lstMain_ItemClick(object sender, RoutedEventArgs e)
         {
-            XList.ItemClickRoutedEventArgs ee = (XList.ItemClickRoutedEventArgs)e;
-            Shortcut rr = (Shortcut)ee.Item.Tag;
+            XList.ItemClickRoutedEventArgs args = (XList.ItemClickRoutedEventArgs)e;
+            Shortcut func = (Shortcut)args.Item.Tag;
 
             //对不同的功能进行处理
-            switch (rr.Url)
+            switch (func.Url)
             {
                 case "#ClearFolder":
-                    if (GetFolderFunc(rr)==false) return;
+                    if (GetFolderFunc(func)==false) return;
                     break;
                 case "#KillProgram":
-                    if (GetProcessFunc(rr)==false) return;
+                    if (GetProcessFunc(func)==false) return;
                     break;
                 case "#SetProcessMemory":
-                    if (GetProcessFunc(rr)==false) return;
+                    if (GetProcessFunc(func)==false) return;
                     break;
                 case "#ShowWindow":
-                    if (GetWindowFunc(rr)==false) return;
+                    if (GetWindowFunc(func)==false) return;
                     break;
             }  
             
-            this.DataContext = rr;
+            this.DataContext = func;
             this.DialogResult = true;
             this.Close(); 
         }
 
-        private bool GetWindowFunc(Shortcut rr)
+        private bool GetWindowFunc(Shortcut func)
         {
             SelectProc win = new SelectProc(SystemHelper.GetWindowTexts());
             Shortcut result = new Shortcut();
@@ -110,14 +110,14 @@ namespace VStart.View
 
             if (win.ShowDialog()==true)
             {
-                rr.Url += " " + ((Shortcut)win.DataContext).Url;
+                func.Url += " " + ((Shortcut)win.DataContext).Url;
                 return true;
             }
             return false;
         }
 
         //选择进程
-        private bool GetProcessFunc(Shortcut rr)
+        private bool GetProcessFunc(Shortcut func)
         {
             SelectProc win = new SelectProc(SystemHelper.GetProcesses());
             Shortcut result = new Shortcut();
@@ -125,19 +125,19 @@ namespace VStart.View
 
             if (win.ShowDialog() == true)
             {
-                rr.Url += " " + ((Shortcut)win.DataContext).Url;
+                func.Url += " " + ((Shortcut)win.DataContext).Url;
                 return true;
             }
             return false;
         }
 
         //选择目录
-        private bool GetFolderFunc(Shortcut rr)
+        private bool GetFolderFunc(Shortcut func)
         {
              string folderPath=My.OpenFolderDlg("");
              if (string.IsNullOrEmpty(folderPath)==false) 
              { 
-                 rr.Url += " " + folderPath;
+                 func.Url += " " + folderPath;
                  return true;
              }
              return false;
