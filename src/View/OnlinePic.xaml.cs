@@ -101,8 +101,8 @@ namespace VStart.View
             g.Height = 80;
             g.Tag = pi;
 
-            Image i = new Image();
-            i.Stretch = Stretch.UniformToFill;
+            Image img = new Image();
+            img.Stretch = Stretch.UniformToFill;
 
             Border bMask = new Border();
             bMask.BorderBrush = new SolidColorBrush(Colors.White);
@@ -129,7 +129,7 @@ namespace VStart.View
             tbText.Width = 100;
             tbText.Margin = new Thickness(0, 32, 0, 0);
 
-            g.Children.Add(i);
+            g.Children.Add(img);
             g.Children.Add(tbText);
             g.Children.Add(b);
             g.Children.Add(bMask);
