@@ -63,7 +63,7 @@ namespace VStart.View {
             Close();
         }
         //button ok
-        private void btOK_Click(object a, RoutedEventArgs b) {
+        private void btOK_Click(object sender, RoutedEventArgs e) {
             // Name, target and icon must pass validation. The hotkey is only checked when
             // ReqHotKey made it required.
             if (Validation.GetHasError(tbName) || Validation.GetHasError(tbUrl) || Validation.GetHasError(tbIcon) || NeedHotKey == true && Validation.GetHasError(tbHotkey)) {
@@ -110,10 +110,9 @@ namespace VStart.View {
         private void btSysFun_Click(object sender, RoutedEventArgs e) {
             AddFunc af = new AddFunc();
             if (af.ShowDialog() == true) {
-                object oSc = af.DataContext;
                 // The dialog returns its shortcut through DataContext; the cast assumes it is
                 // always a Shortcut.
-                Shortcut sc = (Shortcut)oSc;
+                Shortcut sc = (Shortcut)af.DataContext;
                 tbName.Text = sc.Name;
                 tbUrl.Text = sc.Url;
                 tbIcon.Text = sc.Icon;
@@ -126,8 +125,7 @@ namespace VStart.View {
             // The current target is passed in so the send-key dialog starts from it.
             SendText f = new SendText(tbUrl.Text);
             if (f.ShowDialog() == true) {
-                object oSc = f.DataContext;
-                Shortcut sc = (Shortcut)oSc;
+                Shortcut sc = (Shortcut)f.DataContext;
                 tbName.Text = sc.Name;
                 tbUrl.Text = sc.Url;
                 tbIcon.Text = sc.Icon;
@@ -136,7 +134,7 @@ namespace VStart.View {
             }
         }
         //show ico
-        private void tbIcon_TextChanged(object a, TextChangedEventArgs b) {
+        private void tbIcon_TextChanged(object sender, TextChangedEventArgs e) {
             ShowIcon();
         }
         private void ShowIcon() {

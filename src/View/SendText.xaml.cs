@@ -37,14 +37,14 @@ namespace VStart.View
             this.xfMain.Title = My.Res("SCEdit.SendText");
             this.Topmost = Config.AlwaysTop == 1;
             this.tbMain.Focus();
-            OPenEdit();
+            OpenEdit();
         }
 
         /// <summary>
         /// Turns a stored "+"-prefixed, encoded value back into editable text: "{X}" for a button
         /// key becomes "#X#" and "{+}" becomes "+". Any failure leaves the editor empty.
         /// </summary>
-        void OPenEdit()
+        void OpenEdit()
         {
             try
             {
@@ -61,17 +61,17 @@ namespace VStart.View
 
                 foreach (UIElement uie in this.gKeys.Children)
                 {
-                    Button XK = (Button)uie;
-                    string key = XK.Content.ToString().ToUpper();
+                    Button btKey = (Button)uie;
+                    string key = btKey.Content.ToString().ToUpper();
                     // Only the button captions, upper-cased, are recognised; other brace sequences
                     // stay as they are.
                     txt = txt.Replace("{" + key + "}", "#" + key + "#");
                 }
 
-                string[] s1 = (_keys).Split(',');
-                for (int i = 0; i < s1.Length; i++)
+                string[] chars = (_keys).Split(',');
+                for (int i = 0; i < chars.Length; i++)
                 {
-                    txt = txt.Replace("{" + s1[i] + "}", s1[i]);
+                    txt = txt.Replace("{" + chars[i] + "}", chars[i]);
                 }
 
                 txt = txt.Replace("△VERYVS1△", "{");
@@ -90,7 +90,7 @@ namespace VStart.View
         }
 
         /// <summary>
-        /// Inverse of OPenEdit: "#ENTER#" becomes "{ENTER}", "a+b" becomes "a{+}b" and a literal
+        /// Inverse of OpenEdit: "#ENTER#" becomes "{ENTER}", "a+b" becomes "a{+}b" and a literal
         /// "{" becomes "{{}".
         /// </summary>
         private void btOK_Click(object sender, RoutedEventArgs e)
@@ -100,22 +100,22 @@ namespace VStart.View
             // otherwise those new braces would be escaped too.
             txt = txt.Replace("{", "△VERYVS1△");
             txt = txt.Replace("}", "△VERYVS2△");
-            string[] s1 = (_keys).Split(',');
-            for (int i = 0; i < s1.Length; i++)
+            string[] chars = (_keys).Split(',');
+            for (int i = 0; i < chars.Length; i++)
             {
-                txt = txt.Replace(s1[i], "{" + s1[i] + "}");
+                txt = txt.Replace(chars[i], "{" + chars[i] + "}");
             }
             foreach (UIElement uie in this.gKeys.Children)
             {
-                Button XK = (Button)uie;
-                string key = XK.Content.ToString().ToUpper();
+                Button btKey = (Button)uie;
+                string key = btKey.Content.ToString().ToUpper();
                 txt = txt.Replace("#" + key + "#", "{" + key + "}");
             }
 
             txt = txt.Replace("△VERYVS1△", "{{}");
             txt = txt.Replace("△VERYVS2△", "{}}");
 
-            // The "+" prefix is what OPenEdit checks before decoding, so the saved value can be
+            // The "+" prefix is what OpenEdit checks before decoding, so the saved value can be
             // opened again.
             txt = "+" + Encrypt.EnCode2(txt);
             Shortcut s = new Shortcut();
