@@ -29,7 +29,7 @@ namespace VStart.Model
 
         private static int noAni;
 
-        private static int mouseWhell;
+        private static int mouseWheel;
 
         private static int iconSize;
 
@@ -183,17 +183,17 @@ namespace VStart.Model
             }
         }
 
-        public static int MouseWhell
+        public static int MouseWheel
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return mouseWhell;
+                return mouseWheel;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                mouseWhell = value;
+                mouseWheel = value;
             }
         }
 
@@ -268,7 +268,7 @@ namespace VStart.Model
             DoubleClickMode = VStart.Common.My.GetSetting("DoubleClickMode", 0);
             ShowAtMiddle = VStart.Common.My.GetSetting("ShowAtMiddle", 0);
             NoAni = VStart.Common.My.GetSetting("NoAni", 0);
-            MouseWhell = VStart.Common.My.GetSetting("MouseWhell", 0);
+            MouseWheel = VStart.Common.My.GetSetting("MouseWhell", 0);
             IconSize = VStart.Common.My.GetSetting("IconSize", 1);
             Language = VStart.Common.My.GetSetting("Language", 0);
             PerMode = VStart.Common.My.GetSetting("PerMode", 1);
@@ -311,7 +311,7 @@ namespace VStart.Model
             VStart.Common.My.SaveSetting("DoubleClickMode", DoubleClickMode.ToString());
             VStart.Common.My.SaveSetting("ShowAtMiddle", ShowAtMiddle.ToString());
             VStart.Common.My.SaveSetting("NoAni", NoAni.ToString());
-            VStart.Common.My.SaveSetting("MouseWhell", MouseWhell.ToString());
+            VStart.Common.My.SaveSetting("MouseWhell", MouseWheel.ToString());
             VStart.Common.My.SaveSetting("IconSize", IconSize.ToString());
             VStart.Common.My.SaveSetting("Language", Language.ToString());
             VStart.Common.My.SaveSetting("PerMode", PerMode.ToString());

@@ -44,7 +44,7 @@ namespace VStart.View
             //无动画效果
             this.cbNoAni.IsChecked = Config.NoAni == 1;
             //滚轮模式
-            this.cboMouseWheel.SelectedIndex = Config.MouseWhell;
+            this.cboMouseWheel.SelectedIndex = Config.MouseWheel;
             //图标尺寸
             this.cboIconSize.SelectedIndex = Config.IconSize;
             //语言
@@ -77,7 +77,7 @@ namespace VStart.View
             Config.DoubleClickMode = cbDoubleClickMode.IsChecked.GetValueOrDefault() ? 1 : 0;
             Config.ShowAtMiddle = cbShowAtMiddle.IsChecked.GetValueOrDefault() ? 1 : 0;
             Config.NoAni = cbNoAni.IsChecked.GetValueOrDefault() ? 1 : 0;
-            Config.MouseWhell = cboMouseWheel.SelectedIndex;
+            Config.MouseWheel = cboMouseWheel.SelectedIndex;
 
             // The old language and icon size must be compared before they are overwritten.
             isChangeLang = Config.Language != cboLang.SelectedIndex;
