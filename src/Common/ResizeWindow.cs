@@ -84,7 +84,7 @@ namespace VStart.Common
         /// The handle is zero until the source is initialised, so call this only after
         /// OnSourceInitialized.
         /// </summary>
-        public void DisableMinmizebox(bool isDisable) 
+        public void DisableMinimizeBox(bool isDisable) 
         {
             uint SWP_FRAMECHANGED = 0x0020;
             uint SWP_NOSIZE = 0x0001;
@@ -102,7 +102,7 @@ namespace VStart.Common
             // and NOSIZE and NOMOVE keep the size and position.
             SetWindowPos(hwnd, (System.IntPtr)0, 0, 0, 0, 0, (int)(SWP_NOSIZE | SWP_NOMOVE | SWP_FRAMECHANGED));
         }
-        public void DisableMaxmizebox(bool isDisable)
+        public void DisableMaximizeBox(bool isDisable)
         {
             uint SWP_FRAMECHANGED = 0x0020;
             uint SWP_NOSIZE = 0x0001;
