@@ -330,7 +330,7 @@ namespace VStart.Model {
         /// <summary>
         /// 重构字典
         /// </summary>
-        public void RebulidDic(List<Shortcut> scs)
+        public void RebuildDic(List<Shortcut> scs)
         {
             foreach (var shortcut in scs)
             {
@@ -340,7 +340,7 @@ namespace VStart.Model {
                 }
                 if (shortcut.IsFolder)
                 {
-                    RebulidDic(shortcut);
+                    RebuildDic(shortcut);
                 }
             }
         }
@@ -460,7 +460,7 @@ namespace VStart.Model {
                 {
                     // Each top-level class is passed as a list, so only its descendants are
                     // indexed and the class itself is not.
-                    this.RebulidDic(item);
+                    this.RebuildDic(item);
                 }
             }
             catch (Exception e)
