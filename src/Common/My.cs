@@ -493,16 +493,16 @@ namespace VStart.Common
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static Storyboard GetThicknessAnimation(Thickness from, Thickness to, double senconds, DependencyObject element, PropertyPath pp)
+        public static Storyboard GetThicknessAnimation(Thickness from, Thickness to, double seconds, DependencyObject element, PropertyPath pp)
         {
             if (VStart.Model.Config.NoAni == 1)   //要關閉動畫
             {
                 from = to;
-                senconds = 0.01;
+                seconds = 0.01;
             }
 
             Storyboard storyboard = new Storyboard();
-            ThicknessAnimation animation = new ThicknessAnimation(from, to, new Duration(TimeSpan.FromSeconds(senconds)));
+            ThicknessAnimation animation = new ThicknessAnimation(from, to, new Duration(TimeSpan.FromSeconds(seconds)));
 
             Storyboard.SetTarget(animation, element);
             Storyboard.SetTargetProperty(animation, pp);
@@ -512,16 +512,16 @@ namespace VStart.Common
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static Storyboard GetDoubleAnimation(double from, double to, double senconds, DependencyObject element, PropertyPath pp)
+        public static Storyboard GetDoubleAnimation(double from, double to, double seconds, DependencyObject element, PropertyPath pp)
         {
             if (VStart.Model.Config.NoAni == 1)   //要關閉動畫
             {
                 from = to;
-                senconds = 0.01;
+                seconds = 0.01;
             }
 
             Storyboard storyboard = new Storyboard();
-            DoubleAnimation animation = new DoubleAnimation(from, to, new Duration(TimeSpan.FromSeconds(senconds)));
+            DoubleAnimation animation = new DoubleAnimation(from, to, new Duration(TimeSpan.FromSeconds(seconds)));
 
             Storyboard.SetTarget(animation, element);
             Storyboard.SetTargetProperty(animation, pp);
@@ -658,7 +658,7 @@ namespace VStart.Common
             {
                 using (Bitmap bmpSource = new Bitmap(imgPath))
                 {
-                    int thumbWitdh = 0;
+                    int thumbWidth = 0;
                     int thumbHeight = 0;
                     int sourceWidth = bmpSource.Width;     //原始图片的宽
                     int sourceHeight = bmpSource.Height;   //原始图片的高
@@ -669,7 +669,7 @@ namespace VStart.Common
 
                         if (scaling >= sourceWidth)     //已经不需要更小了
                         {
-                            thumbWitdh = sourceWidth;
+                            thumbWidth = sourceWidth;
                             thumbHeight = sourceHeight;
                         }
                         else
@@ -677,12 +677,12 @@ namespace VStart.Common
                             double scale = Convert.ToDouble(sourceWidth) / Convert.ToDouble(scaling);
                             if (scale == 0)
                             {
-                                thumbWitdh = sourceWidth;
+                                thumbWidth = sourceWidth;
                                 thumbHeight = sourceHeight;
                             }
                             else
                             {
-                                thumbWitdh = scaling;
+                                thumbWidth = scaling;
                                 thumbHeight = Convert.ToInt32(Convert.ToDouble(sourceHeight) / scale);
                             }
                         }
@@ -691,7 +691,7 @@ namespace VStart.Common
                     {
                         if (scaling >= sourceHeight)     //已经不需要更小了
                         {
-                            thumbWitdh = sourceWidth;
+                            thumbWidth = sourceWidth;
                             thumbHeight = sourceHeight;
                         }
                         else
@@ -699,18 +699,18 @@ namespace VStart.Common
                             double scale = Convert.ToDouble(sourceHeight) / Convert.ToDouble(scaling);
                             if (scale == 0)
                             {
-                                thumbWitdh = sourceWidth;
+                                thumbWidth = sourceWidth;
                                 thumbHeight = sourceHeight;
                             }
                             else
                             {
-                                thumbWitdh = Convert.ToInt32(Convert.ToDouble(sourceWidth) / scale);
+                                thumbWidth = Convert.ToInt32(Convert.ToDouble(sourceWidth) / scale);
                                 thumbHeight = scaling;
                             }
                         }
                     }
 
-                    using (System.Drawing.Image img = bmpSource.GetThumbnailImage(thumbWitdh, thumbHeight, delegate { return false; }, IntPtr.Zero))
+                    using (System.Drawing.Image img = bmpSource.GetThumbnailImage(thumbWidth, thumbHeight, delegate { return false; }, IntPtr.Zero))
                     {
                         img.Save(savePath, format);
                     }
