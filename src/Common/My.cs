@@ -739,7 +739,7 @@ namespace VStart.Common
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static String GetPassword2(String title)
+        public static String GetNewPassword(String title)
         {
             String r = My.GetPassword(title, "");
             if (String.IsNullOrEmpty(r))
