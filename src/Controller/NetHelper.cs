@@ -92,13 +92,14 @@ namespace VStart.Controller
             {
                 curLength += bytesSize;
                 fileStream.Write(read, 0, bytesSize);
-                // Integer percentage, e.g. 512 of 2048 bytes gives 51200 / 2048 = 25.
-                int progress = (int)((curLength * 100) / fileLength);
+                // Integer percentage, e.g. 512 of 2048 bytes gives 51200 / 2048 = 25. With no
+                // length to divide by there is no percentage.
+                int progress = fileLength > 0 ? (int)((curLength * 100) / fileLength) : 0;
                 // Only values below 100 are reported from inside the loop. A null worker, or a
-                // length the server does not give (-1), turns reporting off.
+                // length the server does not give (-1 or 0), turns reporting off.
                 if (progress < 100 && worker != null && fileLength > 0)
                 {
-                    worker.ReportProgress((int)((curLength * 100) / fileLength));
+                    worker.ReportProgress(progress);
                 }
                 bytesSize = smRespStream.Read(read, 0, read.Length);
             }
